@@ -14,6 +14,7 @@ using FarseerPhysics;
 using FarseerPhysics.Common;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Factories;
+using Avoider;
 
 /// <summary>
 /// Caches the text for each int so repeated values reuse one string. Entries are never removed, so
@@ -141,24 +142,24 @@ internal sealed class CollisionBurst
                 // Health is capped at 100. For example, 70 + 50 gives 100 and 30 + 50 gives 80.
                 // Only the first active Buggy fixture found is healed.
                 if
-					((fixtureA.UserData is Buggy) && 
-					((Buggy)fixtureA.UserData).IsActive)
+					((fixtureA.Body.UserData is Buggy) && 
+					((Buggy)fixtureA.Body.UserData).IsActive)
                 {
-                    ((Buggy)fixtureA.UserData).Health = 
+                    ((Buggy)fixtureA.Body.UserData).Health = 
 						Math.Min
 							(100f, 
-							((Buggy)fixtureA.UserData).Health + 
+							((Buggy)fixtureA.Body.UserData).Health + 
 							50f);
                 }
 
                 else if
-					((fixtureB.UserData is Buggy) && 
-					((Buggy)fixtureB.UserData).IsActive)
+					((fixtureB.Body.UserData is Buggy) && 
+					((Buggy)fixtureB.Body.UserData).IsActive)
                 {
-                    ((Buggy)fixtureB.UserData).Health = 
+                    ((Buggy)fixtureB.Body.UserData).Health = 
 						Math.Min
 							(100f, 
-							((Buggy)fixtureB.UserData).Health + 
+							((Buggy)fixtureB.Body.UserData).Health + 
 							50f);
                 }
 
@@ -477,13 +478,13 @@ internal sealed class IntroScreen : GameScreen
         // After that it is a smaller -2 to 4, scaled by ScaleX.
         if (this.slideProgress >= 1f && this.shakeTime > 0.3f)
         {
-            shake = RandomHelper.NextFloat(10f * NetworkScoreComponent.ScaleX, 16f * NetworkScoreComponent.ScaleX);
+            shake = RandomHelper.RandomRange(10f * NetworkScoreComponent.ScaleX, 16f * NetworkScoreComponent.ScaleX);
         }
         else
         {
             if (this.slideProgress >= 1f && this.shakeTime > 0f)
             {
-                shake = RandomHelper.NextFloat(-2f * NetworkScoreComponent.ScaleX, 4f * NetworkScoreComponent.ScaleX);
+                shake = RandomHelper.RandomRange(-2f * NetworkScoreComponent.ScaleX, 4f * NetworkScoreComponent.ScaleX);
             }
         }
         Vector2 position = new Vector2
@@ -656,13 +657,15 @@ internal sealed class TitleScreen : GameScreen
                     // Cleared before the call so a failing open is not retried every frame.
                     selectorRequested = false;
                     isSelectingStorage = true;
+                    // Set before the call, since the selector may call back before it returns.
+                    selectorOpen = true;
                     Microsoft.Xna.Framework.Storage.StorageDevice.BeginShowSelector(new
 						System.AsyncCallback(OnStorageSelected), null);
-                    selectorOpen = true;
                 }
                 catch
                 {
                     isSelectingStorage = false;
+                    selectorOpen = false;
                 }
             }
         }
@@ -725,7 +728,7 @@ internal sealed class TitleScreen : GameScreen
 
         DrawingManager.DrawOnHudLayer
         (
-            this.GetScreenManager().BlankTexture,
+            this.GetScreenManager().PanelTexture,
             Vector2.Zero,
             default(Rectangle?),
             Color.White * this.GetTransitionAlpha(),
@@ -786,12 +789,12 @@ internal sealed class TitleScreen : GameScreen
             string prompt = StringTable.Get(-1914064225);
             DrawingManager.DrawOnHudLayer
             (
-                this.GetScreenManager().GetFont(),
+                this.GetScreenManager().GetPrimaryFont(),
                 prompt,
                 new Vector2(NetworkScoreComponent.BackBufferSize.X * 0.5f, NetworkScoreComponent.BackBufferSize.Y - 300f * NetworkScoreComponent.ScaleFactor),
                 new Color(1f, 1f, 1f) * (1f - this.GetTransitionPosition()) * 0.3f,
                 0f,
-                this.GetScreenManager().GetFont().MeasureString(prompt) * 0.5f,
+                this.GetScreenManager().GetPrimaryFont().MeasureString(prompt) * 0.5f,
                 NetworkScoreComponent.ScaleFactor * 0.6f,
                 SpriteEffects.None,
                 0f,

@@ -79,7 +79,7 @@ internal sealed class BackgroundScreen : GameScreen
         // The background draws through camera 0 and then switches to camera 4 for later drawing.
         DrawingManager.ActiveDrawingCamera = 0;
 
-        DrawingManager.DrawOnHudLayer(GetScreenManager().BasicFullScreen, Vector2.Zero, Color.White * mOpacity, 2);
+        DrawingManager.DrawOnHudLayer(GetScreenManager().PanelTexture, Vector2.Zero, Color.White * mOpacity, 2);
 
         foreach (ScrollingSprite mover in mTitleMoverCollection)
         {

@@ -4,6 +4,7 @@ using FarseerPhysics.Dynamics;
 using FloodedRenderEngine;
 using FloodedRenderEngine.Drawing;
 using Microsoft.Xna.Framework;
+using Avoider;
 
 internal sealed partial class Bubble
 {

@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using Avoider;
+using Microsoft.Xna.Framework;
 
 /// <summary>
-/// A list of bubbles holding a BlastPool built on the given spark pool.
+/// A list of bubbles holding a BlastPool built on the given spark pool. Index counts the bubbles
+/// that have not popped.
 /// </summary>
 internal sealed class BubbleCollection : List<Bubble>
 {
@@ -13,5 +16,40 @@ internal sealed class BubbleCollection : List<Bubble>
     {
         Index = 0;
         mBlastPool = new BlastPool(sparkPool);
+    }
+
+    /// <summary>
+    /// Adds one more bubble at a pixel position.
+    /// </summary>
+    public void Spawn(Vector2 position)
+    {
+        Add(new Bubble(mBlastPool, position));
+    }
+
+    public void Update(float elapsed)
+    {
+        Index = 0;
+
+        foreach (Bubble bubble in this)
+        {
+            bubble.Update(elapsed);
+
+            if (!bubble.IsPopped)
+            {
+                Index++;
+            }
+        }
+
+        mBlastPool.Update(elapsed);
+    }
+
+    public void Draw(float elapsed)
+    {
+        foreach (Bubble bubble in this)
+        {
+            bubble.Draw(elapsed);
+        }
+
+        mBlastPool.Draw(elapsed);
     }
 }

@@ -9,7 +9,8 @@ using FarseerPhysics.Collision.Shapes;
 using FarseerPhysics.Dynamics.Joints;
 using FloodedRenderEngine;
 using FloodedRenderEngine.Drawing;
-using FloodedRenderEngine.SceneManager;
+using static FloodedRenderEngine.SceneManager;
+using Avoider;
 
 /// <summary>
 /// Physics-driven buggy: a main body with two steerable front parts and two fixed rear parts, all
@@ -182,9 +183,9 @@ sealed class Buggy
 
         #region Creating particles
 
-        thrusterContactParticles = new PersonalParticleEmittor(20f, ParticleEffectManager.GetParticleSystem(6), laptopBase.Position * 16f, Vector2.Zero, false);
-        trailParticles = new PersonalParticleEmittor(20f, ParticleEffectManager.GetParticleSystem(5), laptopBase.Position * 16f, Vector2.Zero, false);
-        turboParticles = new PersonalParticleEmittor(60f, ParticleEffectManager.GetParticleSystem(7), laptopBase.Position * 16f, Vector2.Zero, false);
+        thrusterContactParticles = new PersonalParticleEmittor(20f, SceneManager.ParticleEffectManager.GetParticleSystem(6), laptopBase.Position * 16f, Vector2.Zero, false);
+        trailParticles = new PersonalParticleEmittor(20f, SceneManager.ParticleEffectManager.GetParticleSystem(5), laptopBase.Position * 16f, Vector2.Zero, false);
+        turboParticles = new PersonalParticleEmittor(60f, SceneManager.ParticleEffectManager.GetParticleSystem(7), laptopBase.Position * 16f, Vector2.Zero, false);
 
         #endregion
 
@@ -383,25 +384,25 @@ sealed class Buggy
 
         if (Vector2.Distance(tyreIndentations[0], rightSpring.Position) > TOLERANCE)
         {
-            trailManager.AddTrail(rightSpring.Position, rightSpring.Rotation);
+            trailManager.Emit(rightSpring.Position, rightSpring.Rotation);
             tyreIndentations[0] = rightSpring.Position;
         }
 
         if (Vector2.Distance(tyreIndentations[1], leftSpring.Position) > TOLERANCE)
         {
-            trailManager.AddTrail(leftSpring.Position, leftSpring.Rotation);
+            trailManager.Emit(leftSpring.Position, leftSpring.Rotation);
             tyreIndentations[1] = leftSpring.Position;
         }
 
         if (Vector2.Distance(tyreIndentations[2], rightWheel.Position) > TOLERANCE)
         {
-            trailManager.AddTrail(rightWheel.Position, rightWheel.Rotation);
+            trailManager.Emit(rightWheel.Position, rightWheel.Rotation);
             tyreIndentations[2] = rightWheel.Position;
         }
 
         if (Vector2.Distance(tyreIndentations[3], leftWheel.Position) > TOLERANCE)
         {
-            trailManager.AddTrail(leftWheel.Position, leftWheel.Rotation);
+            trailManager.Emit(leftWheel.Position, leftWheel.Rotation);
             tyreIndentations[3] = leftWheel.Position;
         }
         #endregion

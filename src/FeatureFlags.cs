@@ -10,6 +10,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Storage;
 using FloodedRenderEngine;
 using FloodedRenderEngine.Drawing;
+using Avoider;
 
 /// <summary>
 /// Holds the screen stack, ordered bottom to top, plus one separate background screen and the
@@ -28,6 +29,12 @@ public sealed class FeatureFlags : DrawableGameComponent
     public Texture2D CursorTexture;
     public Texture2D IconTexture;
     public Texture2D ButtonTexture;
+    public Texture2D ButtonXTexture;
+
+    /// <summary>
+    /// GameplayScreen loads its content only on this build.
+    /// </summary>
+    public const bool IsCreatorsClubBuild = true;
 
     public FloodedRenderEngine.SceneItems.Camera Camera;
 
@@ -225,6 +232,7 @@ public sealed class FeatureFlags : DrawableGameComponent
         CursorTexture = content.Load<Texture2D>("socialBar");
         IconTexture = content.Load<Texture2D>("SocialImage_Dead");
         HudTexture = content.Load<Texture2D>("purchase");
+        ButtonXTexture = content.Load<Texture2D>("ButtonX");
 
         MenuScreen.LoadTextures(content);
         FarseerPhysics.Settings.EnableDiagnostics = false;
@@ -263,6 +271,7 @@ public sealed class FeatureFlags : DrawableGameComponent
         CursorTexture = null;
         IconTexture = null;
         HudTexture = null;
+        ButtonXTexture = null;
         MenuScreen.UnloadTextures();
 
 
@@ -443,6 +452,16 @@ public sealed class FeatureFlags : DrawableGameComponent
         TrialScreen trialScreen = new TrialScreen();
         trialScreen.SetScreenManager(this);
         AddScreen(trialScreen);
+    }
+    /// <summary>
+    /// Opens the purchase prompt unless one is already open, so holding a button opens one.
+    /// </summary>
+    public void SkipAhead()
+    {
+        if (!ContainsScreenOfType(typeof(TrialScreen)))
+        {
+            ShowTrialScreen();
+        }
     }
     /// <summary>
     /// The manager is set only if the screen has none. Content loads now only when a device exists

@@ -1,6 +1,7 @@
 using System;
 using FarseerPhysics.Dynamics;
 using Microsoft.Xna.Framework;
+using Avoider;
 
 public abstract partial class GameScreen
 {
@@ -49,7 +50,7 @@ public abstract partial class GameScreen
 
             if (!UpdateTransition(elapsedTime, mTransitionOffTime, 1))
             {
-                GetScreenManager().RemoveScreen(this);
+                GetScreenManager().RemoveScreenAndUnload(this);
                 mIsExiting = false;
             }
         }
@@ -130,7 +131,7 @@ public abstract partial class GameScreen
     {
         if (GetExitTransitionTime() == TimeSpan.Zero)
         {
-            GetScreenManager().RemoveScreen(this);
+            GetScreenManager().RemoveScreenAndUnload(this);
             return;
         }
 

@@ -16,6 +16,7 @@ using FarseerPhysics.Dynamics;
 using FarseerPhysics.Dynamics.Contacts;
 using FloodedRenderEngine.Drawing;
 using System.IO;
+using Avoider;
 
 internal sealed class GameplayScreen : GameScreen
 {
@@ -120,7 +121,7 @@ internal sealed class GameplayScreen : GameScreen
         FloodedRenderEngine.SceneManager.ParticleEffectManager.UnregisterParticleSystem(7);
         MediaPlayer.Stop();
         Physics.World.Clear();
-        SharedAssets.Unload();
+        SharedAssets.UnloadTexture();
         TransitionSprite.ClearTextures();
 
         _reverseEffect = null;
@@ -174,7 +175,7 @@ internal sealed class GameplayScreen : GameScreen
                 }
                 else if (_isNewHighScore && input.IsButtonPressed(Buttons.Y, NetworkScoreComponent.ActivePlayerIndex))
                 {
-                    GetScreenManager().SendChallenge(NetworkScoreComponent.ActivePlayerIndex, string.Format(StringTable.Get(-1914064185), ((int)(NetworkScoreComponent.GetTarget() * mapMultiplier)).ToString()));
+                    GetScreenManager().ShowComposeMessage(NetworkScoreComponent.ActivePlayerIndex, string.Format(StringTable.Get(-1914064185), ((int)(NetworkScoreComponent.GetTarget() * mapMultiplier)).ToString()));
                 }
             }
             else if (NetworkScoreComponent.IsGameOver && Player.IsActive && input.IsButtonPressed(Buttons.Start, NetworkScoreComponent.ActivePlayerIndex))
@@ -324,7 +325,7 @@ internal sealed class GameplayScreen : GameScreen
                 }
                 if (ScreenShakeTime > 0f)
                 {
-                    Vector2 amountShake = new Vector2(RandomHelper.NextFloat(-2f, 2f) * ScreenShakeTime, RandomHelper.NextFloat(-2f, 2f) * ScreenShakeTime);
+                    Vector2 amountShake = new Vector2(RandomHelper.RandomRange(-2f, 2f) * ScreenShakeTime, RandomHelper.RandomRange(-2f, 2f) * ScreenShakeTime);
                     ScreenShakeTime -= elapsedTime;
                     SceneCamera.Position = Player.GetPixelPosition() + amountShake;
                 }
@@ -409,7 +410,7 @@ internal sealed class GameplayScreen : GameScreen
                             if (_enemySpawnTime == 4f && NetworkScoreComponent.Score > 0)
                             {
                                 NetworkScoreComponent.SetTarget(NetworkScoreComponent.GetTarget() + _bubbles.Index);
-                                Sounds.Emit(EmitterSettings.Countdown);
+                                Sounds.Emit(ParticleEmitterPool.EmitterSettings.Ready);
                             }
 
                             _enemySpawnTime -= elapsedTime;
@@ -421,7 +422,7 @@ internal sealed class GameplayScreen : GameScreen
                                     _greyScale = true;
                                 }
 
-                                Sounds.Emit(EmitterSettings.WaveStart);
+                                Sounds.Emit(ParticleEmitterPool.EmitterSettings.Go);
 
                                 // After a wave starts, the next one begins 25 s later unless all
                                 // bubbles are cleared first.
@@ -698,7 +699,7 @@ internal sealed class GameplayScreen : GameScreen
     private void UpdateStringTexture(float elapsedTime)
     {
         var spriteBatch = GetScreenManager().GetSpriteBatch();
-        var font = GetScreenManager().GetFont();
+        var font = GetScreenManager().GetPrimaryFont();
 
         spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend);
 
@@ -787,47 +788,47 @@ internal sealed class GameplayScreen : GameScreen
 
             position = new Vector2(screenSize.X * 0.35f, 330f);
             string text = StringTable.Get(-1914063188);
-            DrawingManager.DrawOnHudLayer(screenManager.GetFont(), text, position, Color.White * GetTransitionAlpha() * (1f - _blackScreen), 0f,
-                screenManager.GetFont().MeasureString(text) * 0.5f, 0.8f, SpriteEffects.None, 0f, 1);
+            DrawingManager.DrawOnHudLayer(screenManager.GetPrimaryFont(), text, position, Color.White * GetTransitionAlpha() * (1f - _blackScreen), 0f,
+                screenManager.GetPrimaryFont().MeasureString(text) * 0.5f, 0.8f, SpriteEffects.None, 0f, 1);
 
             position = new Vector2(screenSize.X * 0.35f, 380f);
             text = NetworkScoreComponent.ScoreText;
-            DrawingManager.DrawOnHudLayer(screenManager.GetLargeFont(), text, position, Color.White * GetTransitionAlpha() * (1f - _blackScreen), 0f,
-                screenManager.GetLargeFont().MeasureString(text) * 0.5f, 1f, SpriteEffects.None, 0f, 1);
+            DrawingManager.DrawOnHudLayer(screenManager.GetSecondaryFont(), text, position, Color.White * GetTransitionAlpha() * (1f - _blackScreen), 0f,
+                screenManager.GetSecondaryFont().MeasureString(text) * 0.5f, 1f, SpriteEffects.None, 0f, 1);
 
             position = new Vector2(screenSize.X * 0.58f, 330f);
             text = StringTable.Get(-1914063144);
-            DrawingManager.DrawOnHudLayer(screenManager.GetFont(), text, position, Color.White * GetTransitionAlpha() * (1f - _blackScreen), 0f,
-                screenManager.GetFont().MeasureString(text) * 0.5f, 0.8f, SpriteEffects.None, 0f, 1);
+            DrawingManager.DrawOnHudLayer(screenManager.GetPrimaryFont(), text, position, Color.White * GetTransitionAlpha() * (1f - _blackScreen), 0f,
+                screenManager.GetPrimaryFont().MeasureString(text) * 0.5f, 0.8f, SpriteEffects.None, 0f, 1);
 
             position = new Vector2(screenSize.X * 0.58f, 380f);
             text = NetworkScoreComponent.AnimateDisplayText();
-            DrawingManager.DrawOnHudLayer(screenManager.GetLargeFont(), text, position, Color.White * GetTransitionAlpha() * (1f - _blackScreen), 0f,
-                screenManager.GetLargeFont().MeasureString(text) * 0.5f, 1f, SpriteEffects.None, 0f, 1);
+            DrawingManager.DrawOnHudLayer(screenManager.GetSecondaryFont(), text, position, Color.White * GetTransitionAlpha() * (1f - _blackScreen), 0f,
+                screenManager.GetSecondaryFont().MeasureString(text) * 0.5f, 1f, SpriteEffects.None, 0f, 1);
 
             position = new Vector2(screenSize.X * 0.58f, 380f);
-            position.X += screenManager.GetLargeFont().MeasureString(text).X * 0.5f;
+            position.X += screenManager.GetSecondaryFont().MeasureString(text).X * 0.5f;
             text = StringTable.Get(-1914063166) + mapMultiplier;
-            position.X += screenManager.GetLargeFont().MeasureString(text).X * 0.5f;
-            DrawingManager.DrawOnHudLayer(screenManager.GetLargeFont(), text, position, Color.Gray * GetTransitionAlpha() * (1f - _blackScreen), 0f,
-                screenManager.GetLargeFont().MeasureString(text) * 0.5f, 0.7f, SpriteEffects.None, 0f, 1);
+            position.X += screenManager.GetSecondaryFont().MeasureString(text).X * 0.5f;
+            DrawingManager.DrawOnHudLayer(screenManager.GetSecondaryFont(), text, position, Color.Gray * GetTransitionAlpha() * (1f - _blackScreen), 0f,
+                screenManager.GetSecondaryFont().MeasureString(text) * 0.5f, 0.7f, SpriteEffects.None, 0f, 1);
 
             if (_isNewHighScore)
             {
                 position = new Vector2(screenSize.X * 0.5f, screenSize.Y - 200);
                 text = StringTable.Get(-1914063110);
-                DrawingManager.DrawOnHudLayer(screenManager.GetFont(), text, position, Color.Yellow * GetTransitionAlpha() * (1f - _blackScreen), 0f,
-                    screenManager.GetFont().MeasureString(text) * 0.5f, 1f, SpriteEffects.None, 0f, 1);
+                DrawingManager.DrawOnHudLayer(screenManager.GetPrimaryFont(), text, position, Color.Yellow * GetTransitionAlpha() * (1f - _blackScreen), 0f,
+                    screenManager.GetPrimaryFont().MeasureString(text) * 0.5f, 1f, SpriteEffects.None, 0f, 1);
             }
 
-            if (_isNewHighScore && screenManager.CanSendChallenge(NetworkScoreComponent.ActivePlayerIndex))
+            if (_isNewHighScore && screenManager.CanCommunicate(NetworkScoreComponent.ActivePlayerIndex))
             {
                 position = new Vector2(490f, screenSize.Y - 160);
-                DrawingManager.DrawOnHudLayer(screenManager.ButtonYTexture, position, null, Color.White * GetTransitionAlpha() * (1f - _blackScreen), 0f,
+                DrawingManager.DrawOnHudLayer(screenManager.CursorTexture, position, null, Color.White * GetTransitionAlpha() * (1f - _blackScreen), 0f,
                     Vector2.Zero, 0.5f, SpriteEffects.None, 0f, 1);
                 text = StringTable.Get(-1914064289);
-                position.X += screenManager.ButtonYTexture.Width * 0.5f + 10f;
-                DrawingManager.DrawOnHudLayer(screenManager.GetFont(), text, position, buttonTextColor * GetTransitionAlpha() * (1f - _blackScreen), 0f,
+                position.X += screenManager.CursorTexture.Width * 0.5f + 10f;
+                DrawingManager.DrawOnHudLayer(screenManager.GetPrimaryFont(), text, position, buttonTextColor * GetTransitionAlpha() * (1f - _blackScreen), 0f,
                     Vector2.Zero, 0.7f, SpriteEffects.None, 0f, 1);
             }
 
@@ -836,15 +837,15 @@ internal sealed class GameplayScreen : GameScreen
                 Vector2.Zero, 0.5f, SpriteEffects.None, 0f, 1);
             text = StringTable.Get(-1914063123);
             position.X += screenManager.ButtonXTexture.Width * 0.5f + 10f;
-            DrawingManager.DrawOnHudLayer(screenManager.GetFont(), text, position, buttonTextColor * GetTransitionAlpha() * (1f - _blackScreen), 0f,
+            DrawingManager.DrawOnHudLayer(screenManager.GetPrimaryFont(), text, position, buttonTextColor * GetTransitionAlpha() * (1f - _blackScreen), 0f,
                 Vector2.Zero, 0.7f, SpriteEffects.None, 0f, 1);
 
             position = new Vector2(900f, screenSize.Y - 160);
-            DrawingManager.DrawOnHudLayer(screenManager.ButtonATexture, position, null, Color.White * GetTransitionAlpha() * (1f - _blackScreen), 0f,
+            DrawingManager.DrawOnHudLayer(screenManager.ButtonTexture, position, null, Color.White * GetTransitionAlpha() * (1f - _blackScreen), 0f,
                 Vector2.Zero, 0.5f, SpriteEffects.None, 0f, 1);
             text = StringTable.Get(-1914063331);
-            position.X += screenManager.ButtonATexture.Width * 0.5f + 10f;
-            DrawingManager.DrawOnHudLayer(screenManager.GetFont(), text, position, buttonTextColor * GetTransitionAlpha() * (1f - _blackScreen), 0f,
+            position.X += screenManager.ButtonTexture.Width * 0.5f + 10f;
+            DrawingManager.DrawOnHudLayer(screenManager.GetPrimaryFont(), text, position, buttonTextColor * GetTransitionAlpha() * (1f - _blackScreen), 0f,
                 Vector2.Zero, 0.7f, SpriteEffects.None, 0f, 1);
         }
         else
@@ -875,13 +876,13 @@ internal sealed class GameplayScreen : GameScreen
                 new Vector2(0.5f), Color.Black * (1f - _dimScreenTimer) * 0.6f), 1, DrawingBlendingType.AlphaNonPremultiplied);
 
             gaugePosition = new Vector2(962f, 560f);
-            DrawingManager.DrawOnLayer(new DrawRequest(screenManager.GetLargeFont(), Player.GetSpeedText(), gaugePosition, true, 0f,
+            DrawingManager.DrawOnLayer(new DrawRequest(screenManager.GetSecondaryFont(), Player.GetSpeedText(), gaugePosition, true, 0f,
                 new Vector2(0.6f), Color.Red * GetTransitionAlpha() * (1f - _dimScreenTimer)), 2, DrawingBlendingType.AlphaNonPremultiplied);
         }
 
         if (_reverseTimer > 0f)
         {
-            DrawingManager.DrawOnLayer(new DrawRequest(screenManager.FlashTexture, Vector2.Zero, true, 0f, Vector2.One,
+            DrawingManager.DrawOnLayer(new DrawRequest(screenManager.PanelTexture, Vector2.Zero, true, 0f, Vector2.One,
                 Color.White * _reverseTimer * GetTransitionAlpha()), 1, DrawingBlendingType.AlphaNonPremultiplied);
         }
 
@@ -903,11 +904,11 @@ internal sealed class GameplayScreen : GameScreen
                 new Vector2((int)(_pauseTex.Width * 0.5f), (int)(_pauseTex.Height * 0.5f)), 1f, SpriteEffects.None, 0f, 1);
 
             Vector2 position = new Vector2(1000f, screenSize.Y - 100);
-            DrawingManager.DrawOnHudLayer(screenManager.ButtonATexture, position, null, Color.White * _dimScreenTimer, 0f,
+            DrawingManager.DrawOnHudLayer(screenManager.ButtonTexture, position, null, Color.White * _dimScreenTimer, 0f,
                 Vector2.Zero, 0.5f, SpriteEffects.None, 0f, 1);
             string text = StringTable.Get(-1914063331);
-            position.X += screenManager.ButtonATexture.Width * 0.5f + 10f;
-            DrawingManager.DrawOnHudLayer(screenManager.GetFont(), text, position, buttonTextColor * _dimScreenTimer, 0f,
+            position.X += screenManager.ButtonTexture.Width * 0.5f + 10f;
+            DrawingManager.DrawOnHudLayer(screenManager.GetPrimaryFont(), text, position, buttonTextColor * _dimScreenTimer, 0f,
                 Vector2.Zero, 0.8f, SpriteEffects.None, 0f, 1);
         }
 
@@ -921,9 +922,9 @@ internal sealed class GameplayScreen : GameScreen
             DrawingManager.ActiveDrawingCamera = 0;
             string pauseText = StringTable.Get(-1914064225);
             DrawingManager.DrawOnHudLayer(
-            screenManager.GetFont(), pauseText,
+            screenManager.GetPrimaryFont(), pauseText,
             new Vector2(screenSize.X * 0.5f, screenSize.Y * 0.5f),
-            Color.White * GetTransitionAlpha(), 0f, screenManager.GetFont().MeasureString(pauseText) * 0.5f, 0.6f, SpriteEffects.None, 0f, 1);
+            Color.White * GetTransitionAlpha(), 0f, screenManager.GetPrimaryFont().MeasureString(pauseText) * 0.5f, 0.6f, SpriteEffects.None, 0f, 1);
         }
 
         base.Draw(elapsedTime);
@@ -1035,10 +1036,10 @@ internal sealed class GameplayScreen : GameScreen
         _carHealth = content.Load<Texture2D>(StringTable.Get(-1914063071));
         _planeHealth = content.Load<Texture2D>(StringTable.Get(-1914063035));
 
-        SharedAssets.Load(content);
+        SharedAssets.LoadTexture(content);
         Sounds = new ParticleEmitterPool();
         TransitionSprite.LoadTextures(content);
-        TransitionSprite.TextFont = GetScreenManager().GetLargeFont();
+        TransitionSprite.TextFont = GetScreenManager().GetSecondaryFont();
 
         if (!NetworkScoreComponent.IsInputLocked)
         {

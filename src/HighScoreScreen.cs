@@ -7,6 +7,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
 using System.Threading;
+using Avoider;
 
 internal sealed partial class HighScoreScreen : GameScreen
 {
@@ -21,8 +22,8 @@ internal sealed partial class HighScoreScreen : GameScreen
         mLeaderBoardData = new List<ScoreGroup>();
         mLeaderboardListedNumber = -1;
 
-        SetEnterTransitionTime(TimeSpan.FromSeconds(0.5));
-        SetExitTransitionTime(TimeSpan.FromSeconds(0.5));
+        SetTransitionOnTime(TimeSpan.FromSeconds(0.5));
+        SetTransitionOffTime(TimeSpan.FromSeconds(0.5));
     }
 
     /// <summary>
@@ -55,7 +56,7 @@ internal sealed partial class HighScoreScreen : GameScreen
             return;
         }
 
-        if (GetScreenManager().HasLevels(NetworkScoreComponent.ActivePlayerIndex))
+        if (GetScreenManager().CanCommunicate(NetworkScoreComponent.ActivePlayerIndex))
         {
             // The challenge is offered only when a leaderboard number is set and the first group's
             // top entry has a positive score; Draw checks the same condition for the Y prompt.
@@ -63,7 +64,7 @@ internal sealed partial class HighScoreScreen : GameScreen
             {
                 if (input.IsButtonPressed(Buttons.Y, NetworkScoreComponent.ActivePlayerIndex))
                 {
-                    GetScreenManager().SetLevel(NetworkScoreComponent.ActivePlayerIndex, string.Format("LEADERBOARD_WATCH_CHALLENGE{0}", mLeaderboardListedNumber.ToString()));
+                    GetScreenManager().ShowComposeMessage(NetworkScoreComponent.ActivePlayerIndex, string.Format("LEADERBOARD_WATCH_CHALLENGE{0}", mLeaderboardListedNumber.ToString()));
                 }
             }
         }
@@ -101,7 +102,7 @@ internal sealed partial class HighScoreScreen : GameScreen
                 DrawingManager.DrawOnHudLayer(mLeaderboardPanel, startPosition, null, Color.White * opacity, 0.0f, Vector2.Zero, NetworkScoreComponent.ScaleFactor, SpriteEffects.None, 0.0f, 1);
                 startPosition.X += mLeaderboardPanel.Width * NetworkScoreComponent.ScaleFactor + 5;
             }
-            DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), mLeaderBoardData[i].GetTitle(), startPosition, new Color(150, 189, 39) * opacity, 0.0f, Vector2.Zero, textScale, SpriteEffects.None, 0.0f, 1);
+            DrawingManager.DrawOnHudLayer(GetScreenManager().GetPrimaryFont(), mLeaderBoardData[i].GetTitle(), startPosition, new Color(150, 189, 39) * opacity, 0.0f, Vector2.Zero, textScale, SpriteEffects.None, 0.0f, 1);
 
             // Always ten rows per card; rows past the group's entry count draw only the background
             // strip.
@@ -120,7 +121,7 @@ internal sealed partial class HighScoreScreen : GameScreen
                     // The rank number and details show only for entries with a display id.
                     if (entry.GetDisplayId().Length > 0)
                     {
-                        DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), (j + 1).ToString(), startPosition, color * opacity, 0.0f, Vector2.Zero, textScale, SpriteEffects.None, 0.0f, 1);
+                        DrawingManager.DrawOnHudLayer(GetScreenManager().GetPrimaryFont(), (j + 1).ToString(), startPosition, color * opacity, 0.0f, Vector2.Zero, textScale, SpriteEffects.None, 0.0f, 1);
                     }
 
                     startPosition.X += 10;
@@ -132,7 +133,7 @@ internal sealed partial class HighScoreScreen : GameScreen
                         DrawingManager.DrawOnHudLayer(mLeaderboardPanel, startPosition + new Vector2(0, 8 * NetworkScoreComponent.ScaleFactor), null, color * opacity, 0.0f, Vector2.Zero, NetworkScoreComponent.ScaleFactor * 0.5f, SpriteEffects.None, 0.0f, 1);
                         startPosition.X += 19;
                         color = new Color(151, 158, 255);
-                        DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), entry.Badge, startPosition, color * opacity, 0.0f, Vector2.Zero, textScale, SpriteEffects.None, 0.0f, 1);
+                        DrawingManager.DrawOnHudLayer(GetScreenManager().GetPrimaryFont(), entry.Badge, startPosition, color * opacity, 0.0f, Vector2.Zero, textScale, SpriteEffects.None, 0.0f, 1);
                     }
                     else
                     {
@@ -152,15 +153,15 @@ internal sealed partial class HighScoreScreen : GameScreen
                         name = name.Substring(0, 11) + "...";
                     }
 
-                    DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), name, startPosition, color * opacity, 0.0f, Vector2.Zero, textScale, SpriteEffects.None, 0.0f, 1);
+                    DrawingManager.DrawOnHudLayer(GetScreenManager().GetPrimaryFont(), name, startPosition, color * opacity, 0.0f, Vector2.Zero, textScale, SpriteEffects.None, 0.0f, 1);
 
                     startPosition.X += 150;
-                    DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), entry.GetDisplayId(), startPosition, color * opacity, 0.0f, Vector2.Zero, textScale, SpriteEffects.None, 0.0f, 1);
+                    DrawingManager.DrawOnHudLayer(GetScreenManager().GetPrimaryFont(), entry.GetDisplayId(), startPosition, color * opacity, 0.0f, Vector2.Zero, textScale, SpriteEffects.None, 0.0f, 1);
 
                     startPosition.X += 100;
                     if (entry.GetDisplayId().Length > 0)
                     {
-                        DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), entry.Details, startPosition, color * opacity, 0.0f, Vector2.Zero, textScale, SpriteEffects.None, 0.0f, 1);
+                        DrawingManager.DrawOnHudLayer(GetScreenManager().GetPrimaryFont(), entry.Details, startPosition, color * opacity, 0.0f, Vector2.Zero, textScale, SpriteEffects.None, 0.0f, 1);
                     }
                 }
 
@@ -186,23 +187,23 @@ internal sealed partial class HighScoreScreen : GameScreen
         }
 
         Vector2 position = new Vector2(150, NetworkScoreComponent.BackBufferSize.Y - 100);
-        DrawingManager.DrawOnHudLayer(GetScreenManager().ExitButton, position, null, Color.White * GetTransitionAlpha(), 0.0f, Vector2.Zero, 0.5f, SpriteEffects.None, 0.0f, 1);
+        DrawingManager.DrawOnHudLayer(GetScreenManager().IconTexture, position, null, Color.White * GetTransitionAlpha(), 0.0f, Vector2.Zero, 0.5f, SpriteEffects.None, 0.0f, 1);
 
         String text = "PRESS_TO_EXIT";
 
-        position.X += (GetScreenManager().ExitButton.Width * 0.5f) + 10.0f;
-        DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), text, position, new Color(150, 189, 39) * GetTransitionAlpha(), 0.0f, Vector2.Zero, 0.7f, SpriteEffects.None, 0.0f, 1);
+        position.X += (GetScreenManager().IconTexture.Width * 0.5f) + 10.0f;
+        DrawingManager.DrawOnHudLayer(GetScreenManager().GetPrimaryFont(), text, position, new Color(150, 189, 39) * GetTransitionAlpha(), 0.0f, Vector2.Zero, 0.7f, SpriteEffects.None, 0.0f, 1);
 
-        if (GetScreenManager().HasLevels(NetworkScoreComponent.ActivePlayerIndex))
+        if (GetScreenManager().CanCommunicate(NetworkScoreComponent.ActivePlayerIndex))
         {
             if (mLeaderboardListedNumber > 0 && mLeaderBoardData.Count > 0 && mLeaderBoardData[0].Count > 0 && mLeaderBoardData[0][0].Score > 0)
             {
                 position = new Vector2(800, NetworkScoreComponent.BackBufferSize.Y - 100);
-                DrawingManager.DrawOnHudLayer(GetScreenManager().Button_Y, position, null, Color.White * GetTransitionAlpha(), 0.0f, Vector2.Zero, 0.5f, SpriteEffects.None, 0.0f, 1);
+                DrawingManager.DrawOnHudLayer(GetScreenManager().CursorTexture, position, null, Color.White * GetTransitionAlpha(), 0.0f, Vector2.Zero, 0.5f, SpriteEffects.None, 0.0f, 1);
 
                 text = "LEADERBOARD_WATCH_CHALLENGE";
-                position.X += (GetScreenManager().Button_Y.Width * 0.5f) + 10.0f;
-                DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), text, position, new Color(150, 189, 39) * GetTransitionAlpha(), 0.0f, Vector2.Zero, 0.7f, SpriteEffects.None, 0.0f, 1);
+                position.X += (GetScreenManager().CursorTexture.Width * 0.5f) + 10.0f;
+                DrawingManager.DrawOnHudLayer(GetScreenManager().GetPrimaryFont(), text, position, new Color(150, 189, 39) * GetTransitionAlpha(), 0.0f, Vector2.Zero, 0.7f, SpriteEffects.None, 0.0f, 1);
             }
         }
     }

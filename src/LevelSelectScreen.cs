@@ -9,6 +9,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
 using FloodedRenderEngine.Drawing;
+using Avoider;
 #endregion
 
 /// <summary>
@@ -144,8 +145,8 @@ sealed class LevelSelectScreen : GameScreen
 
             // The origin is measured from the name alone, but the drawn text also appends the
             // index, so the label is not exactly centred.
-            Vector2 halfMeasure = GetScreenManager().GetFont().MeasureString(mLevelNames[i]) * 0.5f;
-            DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), mLevelNames[i] +
+            Vector2 halfMeasure = GetScreenManager().GetPrimaryFont().MeasureString(mLevelNames[i]) * 0.5f;
+            DrawingManager.DrawOnHudLayer(GetScreenManager().GetPrimaryFont(), mLevelNames[i] +
                 " - " + mLevelIndices[i].ToString(), cMid + offset, Color.Black * alpha,
                 0.0f, halfMeasure, progress, SpriteEffects.None, 0.0f, 1);
 
@@ -183,7 +184,7 @@ sealed class LevelSelectScreen : GameScreen
 
         Vector2 pos = new Vector2(150, NetworkScoreComponent.BackBufferSize.Y - 100);
         DrawingManager.DrawOnHudLayer(
-            GetScreenManager().AButtonTexture,
+            GetScreenManager().ButtonTexture,
             pos,
             null,
             Color.White * GetTransitionAlpha(),
@@ -194,13 +195,13 @@ sealed class LevelSelectScreen : GameScreen
             0.0f,
             1);
         string text = "Select";
-        pos.X += (GetScreenManager().AButtonTexture.Width * 0.5f + 10.0f);
-        DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), text, pos, new Color(150, 189, 39) * GetTransitionAlpha(), 0.0f,
+        pos.X += (GetScreenManager().ButtonTexture.Width * 0.5f + 10.0f);
+        DrawingManager.DrawOnHudLayer(GetScreenManager().GetPrimaryFont(), text, pos, new Color(150, 189, 39) * GetTransitionAlpha(), 0.0f,
             Vector2.Zero, 0.7f, SpriteEffects.None, 0.0f, 1);
 
         pos = new Vector2(970, NetworkScoreComponent.BackBufferSize.Y - 100);
         DrawingManager.DrawOnHudLayer(
-            GetScreenManager().BButtonTexture,
+            GetScreenManager().IconTexture,
             pos,
             null,
             Color.White * GetTransitionAlpha(),
@@ -211,8 +212,8 @@ sealed class LevelSelectScreen : GameScreen
             0.0f,
             1);
         text = "Back";
-        pos.X += (GetScreenManager().BButtonTexture.Width * 0.5f + 10.0f);
-        DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), text, pos, new Color(150, 189, 39) * GetTransitionAlpha(), 0.0f,
+        pos.X += (GetScreenManager().IconTexture.Width * 0.5f + 10.0f);
+        DrawingManager.DrawOnHudLayer(GetScreenManager().GetPrimaryFont(), text, pos, new Color(150, 189, 39) * GetTransitionAlpha(), 0.0f,
             Vector2.Zero, 0.7f, SpriteEffects.None, 0.0f, 1);
 
         base.Draw(deltaSeconds);

@@ -4,7 +4,8 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using FloodedData;
 using FloodedRenderEngine.Drawing;
-using FloodedRenderEngine.SceneManager;
+using static FloodedRenderEngine.SceneManager;
+using Avoider;
 
 /// <summary>
 /// Title screen. Textures load on a background thread, and left or right input cycles through the
@@ -24,10 +25,10 @@ sealed class LoadingScreen : GameScreen
 
     public LoadingScreen()
     {
-        IsPopup = false;
+        SetIsPopup(false);
         colorSelection = 0;
-        TransitionOnTime = TimeSpan.FromSeconds(0.5);
-        TransitionOffTime = TimeSpan.FromSeconds(0.5);
+        SetTransitionOnTime(TimeSpan.FromSeconds(0.5));
+        SetTransitionOffTime(TimeSpan.FromSeconds(0.5));
     }
 
     public override void LoadContent()
@@ -79,14 +80,14 @@ sealed class LoadingScreen : GameScreen
     {
         // Squaring the transition position makes the content slide up by as much as 20 pixels,
         // easing in as the transition moves.
-        float wd = (float)Math.Pow((double)(TransitionPosition), 2);
+        float wd = (float)Math.Pow((double)(GetTransitionPosition()), 2);
         float offset = -wd * 20f;
 
         DrawingManager.DrawOnHudLayer(
         ourTitle,
         new Vector2(NetworkScoreComponent.BackBufferSize.X * 0.5f, NetworkScoreComponent.BackBufferSize.Y * 0.5f + offset),
         null,
-        Color.White * TransitionAlpha,
+        Color.White * GetTransitionAlpha(),
         0f,
         new Vector2(ourTitle.Width * 0.5f, ourTitle.Height * 0.5f),
         1f,
@@ -98,7 +99,7 @@ sealed class LoadingScreen : GameScreen
         backgrounds[colorSelection],
         new Vector2(NetworkScoreComponent.BackBufferSize.X * 0.5f, NetworkScoreComponent.BackBufferSize.Y * 0.5f + offset),
         null,
-        Color.White * TransitionAlpha,
+        Color.White * GetTransitionAlpha(),
         0f,
         new Vector2(backgrounds[colorSelection].Width * 0.5f, backgrounds[colorSelection].Height * 0.5f),
         1f,
@@ -109,10 +110,10 @@ sealed class LoadingScreen : GameScreen
         Vector2 Footer = new Vector2(150, NetworkScoreComponent.BackBufferSize.Y - 100);
 
         DrawingManager.DrawOnHudLayer(
-            ThisWindow.doneCross,
+            GetScreenManager().IconTexture,
             Footer,
             null,
-            Color.White * TransitionAlpha,
+            Color.White * GetTransitionAlpha(),
             0f,
             Vector2.Zero,
             0.5f,
@@ -121,13 +122,13 @@ sealed class LoadingScreen : GameScreen
             1);
 
         string text = "CONTINUE";
-        Footer.X += (ThisWindow.doneCross.Width * 0.5f + 10f);
+        Footer.X += (GetScreenManager().IconTexture.Width * 0.5f + 10f);
 
         DrawingManager.DrawOnHudLayer(
-            ThisWindow.Font,
+            GetScreenManager().GetPrimaryFont(),
             text,
             Footer,
-            new Color(150, 189, 39) * TransitionAlpha,
+            new Color(150, 189, 39) * GetTransitionAlpha(),
             0f, Vector2.Zero, 0.7f,
             SpriteEffects.None, 0f, 1);
 
@@ -146,14 +147,14 @@ sealed class LoadingScreen : GameScreen
     void loadAll()
     {
         backgrounds = new Texture2D[7];
-        backgrounds[0] = ThisWindow.GameContentManager.Load<Texture2D>("Background_Green");
-        backgrounds[1] = ThisWindow.GameContentManager.Load<Texture2D>("Background_Orange");
-        backgrounds[2] = ThisWindow.GameContentManager.Load<Texture2D>("Background_LightBlue");
-        backgrounds[3] = ThisWindow.GameContentManager.Load<Texture2D>("Background_Purple");
-        backgrounds[4] = ThisWindow.GameContentManager.Load<Texture2D>("Background_Dark");
-        backgrounds[5] = ThisWindow.GameContentManager.Load<Texture2D>("Background_Red");
-        backgrounds[6] = ThisWindow.GameContentManager.Load<Texture2D>("Background_BlueWhite");
-        ourTitle = ThisWindow.GameContentManager.Load<Texture2D>("_FinalTitle");
+        backgrounds[0] = GetScreenManager().GetContent().Load<Texture2D>("Background_Green");
+        backgrounds[1] = GetScreenManager().GetContent().Load<Texture2D>("Background_Orange");
+        backgrounds[2] = GetScreenManager().GetContent().Load<Texture2D>("Background_LightBlue");
+        backgrounds[3] = GetScreenManager().GetContent().Load<Texture2D>("Background_Purple");
+        backgrounds[4] = GetScreenManager().GetContent().Load<Texture2D>("Background_Dark");
+        backgrounds[5] = GetScreenManager().GetContent().Load<Texture2D>("Background_Red");
+        backgrounds[6] = GetScreenManager().GetContent().Load<Texture2D>("Background_BlueWhite");
+        ourTitle = GetScreenManager().GetContent().Load<Texture2D>("_FinalTitle");
 
         loadUI();
     }

@@ -9,6 +9,7 @@ using Microsoft.Xna.Framework.Input;
 using FloodedData;
 using FloodedRenderEngine;
 using FloodedRenderEngine.Drawing;
+using Avoider;
 #endregion
 
 /// <summary>
@@ -99,7 +100,7 @@ public sealed class MainMenuScreen : MenuScreen
 
     protected void OnQuitChosen(object sender, PlayerEventArgs e)
     {
-        MessageBoxScreen confirm = new MessageBoxScreen(string.Empty, StringTable.Get(-1914063423), (int)e.GetPlayerIndex(), true);
+        MessageBoxScreen confirm = new MessageBoxScreen(string.Empty, StringTable.Get(-1914063423), (int)e.GetPlayer(), true);
         confirm.AddAccepted(OnQuitConfirmed);
         GetScreenManager().AddScreen(confirm);
     }
@@ -120,7 +121,7 @@ public sealed class MainMenuScreen : MenuScreen
         {
             Vector2 pos = new Vector2(800, NetworkScoreComponent.BackBufferSize.Y - 100);
             DrawingManager.DrawOnHudLayer(
-                GetScreenManager().LTexture,
+                GetScreenManager().ButtonXTexture,
                 pos,
                 null,
                 Color.White * GetTransitionAlpha(),
@@ -131,8 +132,8 @@ public sealed class MainMenuScreen : MenuScreen
                 0.0f,
                 1);
             string text = "Skip Level";
-            pos.X += (GetScreenManager().LTexture.Width * 0.5f + 10.0f);
-            DrawingManager.DrawOnHudLayer(GetScreenManager().GetFont(), text, pos,
+            pos.X += (GetScreenManager().ButtonXTexture.Width * 0.5f + 10.0f);
+            DrawingManager.DrawOnHudLayer(GetScreenManager().GetPrimaryFont(), text, pos,
                 new Color(150, 189, 39) * GetTransitionAlpha(), 0.0f,
                 Vector2.Zero, 0.7f, SpriteEffects.None, 0.0f, 1);
         }

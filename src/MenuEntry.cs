@@ -115,7 +115,7 @@ public sealed class MenuEntry
             color *= screen.GetTransitionAlpha();
 
         float bubbleScale = 1.0f;
-        SpriteFont font = screen.GetScreenManager().GetFont();
+        SpriteFont font = screen.GetScreenManager().GetPrimaryFont();
         float textScale = 0.7f * bubbleScale;
 
         if (isSelected)
@@ -183,7 +183,7 @@ public sealed class MenuEntry
     public int GetHeight(MenuScreen screen)
     {
         // This is two font lines high. Draw itself spaces entries a fixed 80 pixels apart.
-        return (int)((screen.GetScreenManager().GetFont().LineSpacing * 2f));
+        return (int)((screen.GetScreenManager().GetPrimaryFont().LineSpacing * 2f));
     }
 
 

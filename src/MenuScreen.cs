@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
+using Avoider;
 
 /// <summary>
 /// Base screen for menus with a vertical list of entries.
@@ -181,13 +182,13 @@ public abstract class MenuScreen : GameScreen
         if (isExiting)
         {
             // The screen is darkened by up to 60 percent as the transition position falls to zero.
-            GetScreenManager().FadeBackBufferToBlack((1.0f - GetTransitionPosition()) * 0.6f, 2);
+            GetScreenManager().DrawFadeOverlay((1.0f - GetTransitionPosition()) * 0.6f, 2);
         }
 
         // Slide the entries into place while the screen transitions.
         float transitionOffset = (float)Math.Pow(GetTransitionPosition(), 2);
         float distanceScale = 0.6f;
-        ScreenState state = GetScreenState();
+        ScreenState state = GetScreenType();
 
         if ((state == ScreenState.TransitionOn || state == ScreenState.TransitionOff) && IsExiting())
         {

@@ -14,6 +14,7 @@ using FloodedRenderEngine;
 using FloodedRenderEngine.Drawing;
 using BombAvoiderData;
 using System.Threading;
+using Avoider;
 
 /// <summary>
 /// Modal pop-up with a heading, a wrapped body and yes/no buttons, or a single image in one-button
@@ -61,10 +62,10 @@ public sealed class MessageBoxScreen : GameScreen
         this.textA = message;
         playerIndexToGoTo = -1;
 
-        this.IsPopup = true;
+        SetIsPopup(true);
 
-        this.TransitionOnTime = TimeSpan.FromSeconds(0.5);
-        this.TransitionOffTime = TimeSpan.FromSeconds(0.5);
+        SetTransitionOnTime(TimeSpan.FromSeconds(0.5));
+        SetTransitionOffTime(TimeSpan.FromSeconds(0.5));
     }
 
 
@@ -198,12 +199,12 @@ public sealed class MessageBoxScreen : GameScreen
 
     private void LoadInThread()
     {
-        bgTex = ScreenManager.Content.Load<Texture2D>(@"Menu\GayBg");
+        bgTex = GetScreenManager().GetContent().Load<Texture2D>(@"Menu\GayBg");
         bgSize = new Vector2((float)DrawingManager.Cameras[4].ViewPortSize.X,
                              (float)DrawingManager.Cameras[4].ViewPortSize.Y);
 
-        textSizeA = ScreenManager.Font.MeasureString(textA) * upperMessageSizeFactor;
-        textSizeB = ScreenManager.Font.MeasureString(textB) * lowerMessageSizeFactor;
+        textSizeA = GetScreenManager().GetPrimaryFont().MeasureString(textA) * upperMessageSizeFactor;
+        textSizeB = GetScreenManager().GetPrimaryFont().MeasureString(textB) * lowerMessageSizeFactor;
 
         if (textB.Length < 1)
         {
@@ -221,7 +222,7 @@ public sealed class MessageBoxScreen : GameScreen
 
         if (isoneButtonMode)
         {
-            b_yes = ScreenManager.Content.Load<Texture2D>(@"Menu\GayYesText");
+            b_yes = GetScreenManager().GetContent().Load<Texture2D>(@"Menu\GayYesText");
             // Pushes the heading down by 40% of the image height so it clears the one-button
             // image.
             textOriginA.Y += b_yes.Height * 0.4f;
@@ -289,9 +290,9 @@ public sealed class MessageBoxScreen : GameScreen
     public override void Draw(float gameTime)
     {
         // Darkens the screens behind this one, fading in with the transition.
-        ScreenManager.DarkenScreen(TransitionAlpha * 0.9f, 1);
+        GetScreenManager().DrawFadeOverlay(GetTransitionAlpha() * 0.9f, 1);
 
-        Color color = new Color(255, 255, 255) * TransitionAlpha;
+        Color color = new Color(255, 255, 255) * GetTransitionAlpha();
 
 
         DrawingManager.DrawOnHudLayer(bgTex,
@@ -308,26 +309,26 @@ public sealed class MessageBoxScreen : GameScreen
         {
             if (textA.Length > 0)
             {
-                DrawingManager.DrawOnHudLayer(ScreenManager.Font, textA,
-                    textOriginA, Color.Black * TransitionAlpha,
+                DrawingManager.DrawOnHudLayer(GetScreenManager().GetPrimaryFont(), textA,
+                    textOriginA, Color.Black * GetTransitionAlpha(),
                     0, Vector2.Zero,
                     upperMessageSizeFactor, SpriteEffects.None, 0, 1);
             }
 
             // Keeps the scaled body text no taller than 270 pixels so it fits on the background.
-            if (ScreenManager.Font.MeasureString(textB).Y * lowerMessageSizeFactor > 270)
+            if (GetScreenManager().GetPrimaryFont().MeasureString(textB).Y * lowerMessageSizeFactor > 270)
             {
                 // The factor is static, so a shrink here carries over to every later message box.
                 // For example, a body 540 high at 0.7 scales to 378, which is over 270, so the
                 // factor becomes 270 / 540 = 0.5.
-                lowerMessageSizeFactor = 270 / ScreenManager.Font.MeasureString(textB).Y;
+                lowerMessageSizeFactor = 270 / GetScreenManager().GetPrimaryFont().MeasureString(textB).Y;
             }
 
 
             if (textB.Length > 0)
             {
-                DrawingManager.DrawOnHudLayer(ScreenManager.Font, textB,
-                    textOriginB, Color.Black * TransitionAlpha,
+                DrawingManager.DrawOnHudLayer(GetScreenManager().GetPrimaryFont(), textB,
+                    textOriginB, Color.Black * GetTransitionAlpha(),
                     0, Vector2.Zero,
                     lowerMessageSizeFactor, SpriteEffects.None, 0, 1);
             }
@@ -347,16 +348,16 @@ public sealed class MessageBoxScreen : GameScreen
 
             this.btn_yesOrigin = btn_yesOrigin;
 
-            DrawingManager.DrawOnHudLayer(ScreenManager.b_yes,
-                btn_yesOrigin, null, color, 0, new Vector2(ScreenManager.b_yes.Width * 0.5f, ScreenManager.b_yes.Height*0.5f),
+            DrawingManager.DrawOnHudLayer(GetScreenManager().ButtonTexture,
+                btn_yesOrigin, null, color, 0, new Vector2(GetScreenManager().ButtonTexture.Width * 0.5f, GetScreenManager().ButtonTexture.Height*0.5f),
                 yesNoButtonFactor, SpriteEffects.None, 0, 1);
 
             btn_yesOrigin.X += 43;
             btn_yesOrigin.Y -= 3;
 
-            DrawingManager.DrawOnHudLayer(ScreenManager.Font, "Igen",
-                btn_yesOrigin, Color.Black * TransitionAlpha,
-                0, new Vector2(0, ScreenManager.Font.MeasureString("Igen").Y * 0.5f),
+            DrawingManager.DrawOnHudLayer(GetScreenManager().GetPrimaryFont(), "Igen",
+                btn_yesOrigin, Color.Black * GetTransitionAlpha(),
+                0, new Vector2(0, GetScreenManager().GetPrimaryFont().MeasureString("Igen").Y * 0.5f),
                 1.0f, SpriteEffects.None, 0, 1);
         }
         else
@@ -381,16 +382,16 @@ public sealed class MessageBoxScreen : GameScreen
             // Stored each frame. Other code on this screen does not read it.
             this.btn_noOrigin = btn_yesOrigin;
 
-        DrawingManager.DrawOnHudLayer(ScreenManager.b_no,
-            btn_yesOrigin, null, color, 0, new Vector2(ScreenManager.b_no.Width * 0.5f, ScreenManager.b_no.Height * 0.5f),
+        DrawingManager.DrawOnHudLayer(GetScreenManager().IconTexture,
+            btn_yesOrigin, null, color, 0, new Vector2(GetScreenManager().IconTexture.Width * 0.5f, GetScreenManager().IconTexture.Height * 0.5f),
             yesNoButtonFactor, SpriteEffects.None, 0, 1);
 
         btn_yesOrigin.X += 43;
         btn_yesOrigin.Y -= 3;
 
-        DrawingManager.DrawOnHudLayer(ScreenManager.Font, "Nem",
-            btn_yesOrigin, Color.Black * TransitionAlpha,
-            0, new Vector2(0, ScreenManager.Font.MeasureString("Nem").Y * 0.5f),
+        DrawingManager.DrawOnHudLayer(GetScreenManager().GetPrimaryFont(), "Nem",
+            btn_yesOrigin, Color.Black * GetTransitionAlpha(),
+            0, new Vector2(0, GetScreenManager().GetPrimaryFont().MeasureString("Nem").Y * 0.5f),
             1.0f, SpriteEffects.None, 0, 1);
         }
 

@@ -59,7 +59,7 @@ public sealed class NetworkScoreComponent : GameComponent
     public static bool IsStorageReady = true;
     public static bool IsSyncEnabled = true;
 
-    public static string ModeLabel = StringTable.wj(-1914061494);
+    public static string ModeLabel = StringTable.Get(-1914061494);
 
     public static int SettingsVersion = 1001;
     public static int LoadedVersion = 1001;
@@ -75,7 +75,7 @@ public sealed class NetworkScoreComponent : GameComponent
     // Singleton instance.
     public static NetworkScoreComponent Instance;
 
-    public static string BuildTag = StringTable.wj(-1914061500);
+    public static string BuildTag = StringTable.Get(-1914061500);
 
     private bool dataHasChanged;
     private bool hasControllerChanged;
@@ -163,7 +163,7 @@ public sealed class NetworkScoreComponent : GameComponent
         {
             // The volume is rounded to one decimal place. For example, 0.67 becomes 0.7.
             volume = (float) decimal.Round((decimal) value, 1);
-            VolumeText = StringTable.wj(-1914061588) + volume.ToString(StringTable.wj(-1914061797));
+            VolumeText = StringTable.Get(-1914061588) + volume.ToString(StringTable.Get(-1914061797));
         }
     }
 
@@ -224,7 +224,7 @@ public sealed class NetworkScoreComponent : GameComponent
             disposeStorage = false;
         }
 
-        string configFile = Path.Combine(saveSource.submDirectory, "config.xml");
+        string configFile = Path.Combine(saveSource.ContainerName, "config.xml");
 
         if (saveSource.FileExists(configFile))
         {
@@ -273,7 +273,7 @@ public sealed class NetworkScoreComponent : GameComponent
 
         if (disposeStorage)
         {
-            saveSource.Dispose();
+            saveSource.DisposeContainer();
         }
 
         return true;
@@ -352,7 +352,7 @@ public sealed class NetworkScoreComponent : GameComponent
             disposeStorage = false;
         }
 
-        string filename = Path.Combine(saveSource.submDirectory, "config.xml");
+        string filename = Path.Combine(saveSource.ContainerName, "config.xml");
 
         // The old file is deleted first because AppendToFile would otherwise add a second XML
         // document to the end of it.
@@ -390,7 +390,7 @@ public sealed class NetworkScoreComponent : GameComponent
 
         if (disposeStorage)
         {
-            saveSource.Dispose();
+            saveSource.DisposeContainer();
         }
 
         return true;
@@ -913,7 +913,7 @@ public sealed class NetworkScoreComponent : GameComponent
                 hasControllerChanged = false;
             }
 
-            saveSource.Dispose();
+            saveSource.DisposeContainer();
         }
         catch (Exception)
         {
@@ -1099,9 +1099,9 @@ public sealed class NetworkScoreComponent : GameComponent
                     // The container is not ready yet, so Update returns early. This skips the rest
                     // of the frame, including networking, until a later Update finds the container
                     // ready.
-                    if (storage.state != StorageContainer.StorageState.Ready)
+                    if (storage.State != StorageContainer.StorageState.Opened)
                     {
-                        storage.Suspend();
+                        storage.CompleteOpen();
                         return;
                     }
 
@@ -1204,9 +1204,9 @@ public sealed class NetworkScoreComponent : GameComponent
 
                     // The container is disposed only when it is ready, so a container that is
                     // still pending survives to the next Update.
-                    if (storage.state == StorageContainer.StorageState.Ready)
+                    if (storage.State == StorageContainer.StorageState.Opened)
                     {
-                        storage.Dispose();
+                        storage.DisposeContainer();
                         storage = null;
                     }
                 }

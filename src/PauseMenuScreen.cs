@@ -4,7 +4,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using FloodedData;
 using FloodedRenderEngine.Drawing;
-using FloodedRenderEngine.SceneManager;
+using static FloodedRenderEngine.SceneManager;
 
 /// <summary>
 /// Pause popup. "EXIT BATTLE" appears only when the controlling player is the active player and a
@@ -49,7 +49,7 @@ sealed class PauseMenuScreen : MenuScreen
     public PauseMenuScreen()
     {
         isExiting = true;
-        IsPopup = true;
+        SetIsPopup(true);
 
         // A value of -1 means no controlling player, which hides the exit-battle entry.
         controllingPlayer = -1;
@@ -58,7 +58,7 @@ sealed class PauseMenuScreen : MenuScreen
     public PauseMenuScreen(PlayerIndex pl)
     {
         isExiting = true;
-        IsPopup = true;
+        SetIsPopup(true);
 
         controllingPlayer = (int)pl;
     }
@@ -99,19 +99,19 @@ sealed class PauseMenuScreen : MenuScreen
 
     protected void OnQuitSelected(object sender, PlayerEventArgs e)
     {
-        MessageBoxScreen ExitConfirm = new MessageBoxScreen(string.Empty, "RETURN TO MAIN MENU?", (int)e.PlayerIndex, true);
+        MessageBoxScreen ExitConfirm = new MessageBoxScreen(string.Empty, "RETURN TO MAIN MENU?", (int)e.GetPlayer(), true);
         ExitConfirm.AddAccepted(OnDialogAccepted);
-        ThisWindow.AddScreen(ExitConfirm);
+        GetScreenManager().AddScreen(ExitConfirm);
     }
 
     protected void OnDialogAccepted(object sender, PlayerEventArgs e)
     {
         // Acting is skipped while the screen is covered by a transition, so repeated confirmations
         // cannot stack main menus.
-        if (!IsTransitionCovered)
+        if (!IsCovered())
         {
             BackgroundScreen.IsFadingOut = false;
-            ThisWindow.AddScreen(new MainMenuScreen());
+            GetScreenManager().AddScreen(new MainMenuScreen());
             ExitScreen();
         }
     }

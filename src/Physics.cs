@@ -21,7 +21,7 @@ public sealed class Physics : Game
     /// Shared by everything that needs the physics world. The constructor replaces it with a fresh
     /// world that has zero gravity.
     /// </summary>
-    public static World PhysicsWorld;
+    public static World World;
 
     private FeatureFlags _screenManager;
 
@@ -40,7 +40,7 @@ public sealed class Physics : Game
         this.graphics.PreferredBackBufferWidth = NetworkScoreComponent.BackBufferSize.X;
         this.graphics.PreferredBackBufferHeight = NetworkScoreComponent.BackBufferSize.Y;
 
-        AudioManager.Initialize(this, "");
+        AudioManager.Initialize(this, "Content/Sounds/Sounds.xgs");
 
         // GameHasControl is false while the player's own music is playing. In that case the game
         // sets IsInputLocked from the start.
@@ -49,7 +49,7 @@ public sealed class Physics : Game
             NetworkScoreComponent.IsInputLocked = true;
         }
 
-        Physics.PhysicsWorld = new World(new Vector2(0, 0));
+        Physics.World = new World(new Vector2(0, 0));
 
         // Added last so that, at equal UpdateOrder, it updates and draws after gamer services and
         // NetworkScoreComponent.
@@ -66,7 +66,7 @@ public sealed class Physics : Game
         base.OnActivated(sender, args);
     }
 
-    protected override void OnExiting(object sender, EventArgs args)
+    protected override void OnExiting(object sender, ExitingEventArgs args)
     {
         // Exiting can happen before NetworkScoreComponent.Instance exists, so the save request is
         // skipped then.

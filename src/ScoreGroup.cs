@@ -7,4 +7,27 @@ public sealed class ScoreGroup : List<ScoreEntry>
 {
     private string mRegion;
     private bool mHasLoseReplayReturned;
+
+    public void SetTitle(string title)
+    {
+        mRegion = title;
+    }
+
+    public string GetTitle()
+    {
+        return mRegion;
+    }
+
+    /// <summary>
+    /// A local page lists the ranked entries with their badges.
+    /// </summary>
+    public void SetLocal(bool isLocal)
+    {
+        mHasLoseReplayReturned = isLocal;
+    }
+
+    public bool HasLoseReplay()
+    {
+        return mHasLoseReplayReturned;
+    }
 }

@@ -101,6 +101,13 @@ return container.CreateFile( fileName);
             fileTo.Close();
 
         }
+/// <summary>
+/// Opens the file for writing at its end, creating it when it does not exist.
+/// </summary>
+public System.IO.Stream AppendToFile(string fileName)
+{
+return container.OpenFile(fileName, FileMode.Append);
+}
 public void DeleteFile(string fileName){
    container.DeleteFile(fileName);
 }

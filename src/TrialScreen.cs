@@ -5,6 +5,7 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using FloodedRenderEngine.Drawing;
+using Avoider;
 
 /// <summary>
 /// Purchase prompt. A bottles the offer to buy, and B or Back closes the prompt, or quits once the

@@ -208,7 +208,7 @@ namespace Avoider
         {
             // Once the charge is spent, or the player has died, the seeker stops homing and drifts
             // away.
-            if (charges <= 0 || !GameplayScreen.Player.IsAlive)
+            if (charges <= 0 || !GameplayScreen.Player.IsActive)
             {
                 //float away once spent...
                 Vector2 Drift = new Vector2(0, 1500);
@@ -216,7 +216,7 @@ namespace Avoider
 
                 // Deactivates once it is more than one back-buffer width from the player, so it
                 // leaves the screen before being recycled.
-                if (Vector2.Distance(GameplayScreen.Player.Position, BalloonBody.Position * 16) > NetworkScoreComponent.BackBufferSize.X)
+                if (Vector2.Distance(GameplayScreen.Player.GetPixelPosition(), BalloonBody.Position * 16) > NetworkScoreComponent.BackBufferSize.X)
                     Deactivate();
             }
             else

@@ -24,9 +24,8 @@ namespace Avoider
         public CreditsScreen()
             : base()
         {
-            IsActive = false;
-            TransitionOnTime = TimeSpan.FromSeconds(0.5);
-            TransitionOutTime = TimeSpan.FromSeconds(0.5);
+            SetTransitionOnTime(TimeSpan.FromSeconds(0.5));
+            SetTransitionOffTime(TimeSpan.FromSeconds(0.5));
             // Each new screen starts the scroll at 85% of the back buffer height, overriding the
             // static initial value, so the first line begins just above the bottom edge.
             _CreditPosition = NetworkScoreComponent.BackBufferSize.Y * 0.85f;
@@ -146,18 +145,18 @@ namespace Avoider
 
                 // Empty entries only take up a line of spacing and are never drawn.
                 if(s != string.Empty)
-                    DrawingManager.DrawOnHudLayer(ScreenManager.Font, _Credits[i], CreditPosition, new Color(1.0f, 1.0f, 1.0f) * Alpha * TransitionAlpha, 0.0f, Vector2.Zero, Scale, SpriteEffects.None, 0.0f, 1);
+                    DrawingManager.DrawOnHudLayer(GetScreenManager().GetPrimaryFont(), _Credits[i], CreditPosition, new Color(1.0f, 1.0f, 1.0f) * Alpha * GetTransitionAlpha(), 0.0f, Vector2.Zero, Scale, SpriteEffects.None, 0.0f, 1);
 
                 CreditPosition.Y += 40.0f * NetworkScoreComponent.ScaleX;
             }
 
             Vector2 AvoiderLogoPosition = new Vector2(150, NetworkScoreComponent.BackBufferSize.Y - 100);
-            DrawingManager.DrawOnHudLayer(ScreenManager.MiniLogoTexture, AvoiderLogoPosition, null, Color.White * TransitionAlpha, 0.0f, Vector2.Zero, 0.5f, SpriteEffects.None, 0.0f, 1);
+            DrawingManager.DrawOnHudLayer(GetScreenManager().LogoTexture, AvoiderLogoPosition, null, Color.White * GetTransitionAlpha(), 0.0f, Vector2.Zero, 0.5f, SpriteEffects.None, 0.0f, 1);
             string LocationOn = "LOCATED ON STEAM";
             // The caption sits 10 pixels right of the logo, which is drawn at half its texture
             // width.
-            AvoiderLogoPosition.X += ((float)ScreenManager.MiniLogoTexture.Width * 0.5f) + 10;
-            DrawingManager.DrawOnHudLayer(ScreenManager.Font, LocationOn, AvoiderLogoPosition, new Color(150,189,39) * TransitionAlpha, 0.0f, Vector2.Zero, 0.7f, SpriteEffects.None, 0.0f, 1);
+            AvoiderLogoPosition.X += ((float)GetScreenManager().LogoTexture.Width * 0.5f) + 10;
+            DrawingManager.DrawOnHudLayer(GetScreenManager().GetPrimaryFont(), LocationOn, AvoiderLogoPosition, new Color(150,189,39) * GetTransitionAlpha(), 0.0f, Vector2.Zero, 0.7f, SpriteEffects.None, 0.0f, 1);
         }
     }
 }

@@ -47,11 +47,11 @@ namespace Avoider
             ExplosionDR.sourceRectangle = NetworkScoreComponent.DefaultMaterial.Tiles[this.TileID].SourceRectangle;
 
             //determine a force...
-            Throw = new Vector3(RandomHelper.Range(-1000, 1000), RandomHelper.Range(-1000, 1000), RandomHelper.Range(0, 10));
+            Throw = new Vector3(RandomHelper.RandomRange(-1000, 1000), RandomHelper.RandomRange(-1000, 1000), RandomHelper.RandomRange(0, 10));
 
             this.Position = Position;
 
-            ExplosionDR.rotation = RandomHelper.Range(0, MathHelper.Pi);
+            ExplosionDR.rotation = RandomHelper.RandomRange(0, MathHelper.Pi);
 
             IsActive = true;
 

@@ -1,0 +1,8 @@
+/// <summary>
+/// Particle effects that IntroScreen registers, by name.
+/// </summary>
+internal enum ParticleAssets
+{
+    IntroSmokeLeft,
+    IntroSmokeRight
+}
