@@ -1489,6 +1489,14 @@ public sealed class NetworkScoreComponent : GameComponent
     private void SaveHighscores(StorageContainer saveSource)
     {
         string filename;
+        bool disposeStorage = saveSource == null;
+
+        // As in SaveSettings, a null container is replaced by a temporary one that is disposed
+        // here.
+        if (disposeStorage)
+        {
+            saveSource = new StorageContainer(SaveDirectory, true);
+        }
 
         for (int i = 0; i < 1; ++i)
         {
@@ -1501,9 +1509,13 @@ public sealed class NetworkScoreComponent : GameComponent
                 filename = Path.Combine(SaveDirectory, "tableDataXP" + i + ".xml");
             }
 
-            // AppendToFile is used without deleting the file first, so each save adds to the
-            // existing highscores and global files. Each block ends with a blank line, and the
-            // readers stop at the first empty line.
+            // The old file is deleted first, as in SaveSettings: the readers stop at the first
+            // empty line, which ends each block, so a block appended after it would never be read.
+            if (saveSource.FileExists(filename))
+            {
+                saveSource.DeleteFile(filename);
+            }
+
             Stream data = saveSource.AppendToFile(filename);
 
             using (StreamWriter writer = new StreamWriter(data))
@@ -1532,6 +1544,11 @@ public sealed class NetworkScoreComponent : GameComponent
                 filename = Path.Combine(SaveDirectory, "globalDataXP" + i + ".xml");
             }
 
+            if (saveSource.FileExists(filename))
+            {
+                saveSource.DeleteFile(filename);
+            }
+
             data = saveSource.AppendToFile(filename);
 
             using (StreamWriter writer = new StreamWriter(data))
@@ -1558,6 +1575,11 @@ public sealed class NetworkScoreComponent : GameComponent
             }
 
             data.Close();
+        }
+
+        if (disposeStorage)
+        {
+            saveSource.DisposeContainer();
         }
     }
 

@@ -124,6 +124,28 @@ internal sealed class GameDriver : IDisposable
     [DllImport("libSDL2-2.0.so.0")]
     static extern int SDL_PushEvent(byte[] ev);
 
+    /// <summary>
+    /// From the start to the main menu as a player gets there: the intro skipped, Enter on the
+    /// title, the storage device chosen.
+    /// </summary>
+    public void ToMainMenu()
+    {
+        RunUntil(() => Top<IntroScreen>() != null && Top<IntroScreen>().IsContentLoaded);
+        Press(Keys.Enter);
+        RunUntil(() => Top<TitleScreen>() != null && Top<TitleScreen>().IsContentLoaded);
+        Press(Keys.Enter);
+        RunUntil(() => Screens.GetScreenCount() == 1 && Top<MainMenuScreen>() != null && Top<MainMenuScreen>().IsActive());
+    }
+
+    /// <summary>
+    /// Once the game has asked to exit, raises its exiting as MonoGame's loop does.
+    /// </summary>
+    public void Exit()
+    {
+        Assert.True((bool)typeof(Game).GetField("_shouldExit", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Game));
+        typeof(Game).GetMethod("OnExiting", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Game, new object[] { Game, new ExitingEventArgs() });
+    }
+
     public T Top<T>() where T : GameScreen
     {
         GameScreen[] screens = Screens.GetScreens();
