@@ -57,12 +57,18 @@ namespace Microsoft.Xna.Framework.GamerServices
 
                 SDL_JoystickSetVirtualAxis(pad, 0, Axis(keys, Keys.Left, Keys.Right));
                 SDL_JoystickSetVirtualAxis(pad, 1, Axis(keys, Keys.Up, Keys.Down));
-                SDL_JoystickSetVirtualAxis(pad, 4, (short)(keys.IsKeyDown(Keys.Q) ? short.MaxValue : 0));
-                SDL_JoystickSetVirtualAxis(pad, 5, (short)(keys.IsKeyDown(Keys.E) ? short.MaxValue : 0));
+                SDL_JoystickSetVirtualAxis(pad, 4, Trigger(keys, Keys.Q));
+                SDL_JoystickSetVirtualAxis(pad, 5, Trigger(keys, Keys.E));
                 SDL_JoystickUpdate();
             }
 
             base.Update(gameTime);
+        }
+
+        // SDL reads a trigger over the axis's whole range, so released is its lowest value.
+        static short Trigger(KeyboardState keys, Keys key)
+        {
+            return keys.IsKeyDown(key) ? short.MaxValue : short.MinValue;
         }
 
         static short Axis(KeyboardState keys, Keys negative, Keys positive)
