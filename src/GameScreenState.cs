@@ -76,12 +76,11 @@ public abstract partial class GameScreen
     }
 
     /// <summary>
-    /// True once the screen has been fully on, so a later transition on is a return from under a
-    /// screen that covered it.
+    /// True while the screen is going off or hidden, under a screen that covers it or leaving.
     /// </summary>
     public bool IsCovered()
     {
-        return !mIsFirstUpdate;
+        return mScreenState == ScreenState.TransitionOff || mScreenState == ScreenState.Hidden;
     }
 
     /// <summary>

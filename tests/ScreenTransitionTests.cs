@@ -43,20 +43,21 @@ public sealed class ScreenTransitionTests
     }
 
     [Fact]
-    public void CoveredScreenGoesOffThenHidesAndComesBackAsCovered()
+    public void CoveredScreenGoesOffThenHidesAndComesBack()
     {
         PlainScreen screen = Loaded(0.5, 0.5);
         screen.Update(0.6f, false, false);
 
         screen.Update(0.25f, false, true);
         Assert.Equal(ScreenState.TransitionOff, screen.GetScreenType());
+        Assert.True(screen.IsCovered());
         screen.Update(0.3f, false, true);
         Assert.Equal(ScreenState.Hidden, screen.GetScreenType());
         Assert.Equal(1.0f, screen.GetTransitionPosition());
 
         screen.Update(0.1f, false, false);
         Assert.Equal(ScreenState.TransitionOn, screen.GetScreenType());
-        Assert.True(screen.IsCovered());
+        Assert.False(screen.IsCovered());
     }
 
     [Fact]
