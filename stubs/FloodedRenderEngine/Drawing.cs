@@ -74,8 +74,9 @@ namespace FloodedRenderEngine.Drawing
 
     /// <summary>
     /// Keeps the draw requests of one frame. World requests are placed through the camera that is
-    /// active when they are queued; HUD requests are in screen space. Render draws higher layers
-    /// first, so layer 1 lies over layer 5, and keeps the queue order within a layer.
+    /// active when they are queued; HUD requests are in screen space and lie over every world
+    /// layer. Within each, Render draws higher layers first, so layer 1 lies over layer 5, and
+    /// keeps the queue order within a layer.
     /// </summary>
     public static class DrawingManager
     {
@@ -85,6 +86,7 @@ namespace FloodedRenderEngine.Drawing
             public int Layer;
             public BlendState Blend;
             public Matrix Transform;
+            public bool Hud;
         }
 
         private static readonly List<QueuedDraw> queue = new List<QueuedDraw>();
@@ -115,12 +117,12 @@ namespace FloodedRenderEngine.Drawing
         public static void DrawOnLayer(DrawRequest request, int layer, DrawingBlendingType blending)
         {
             Matrix transform = request.IgnoreCamera ? Matrix.Identity : Cameras[ActiveDrawingCamera].Transform;
-            Queue(request, layer, blending, transform);
+            Queue(request, layer, blending, transform, false);
         }
 
         public static void DrawOnHudLayer(DrawRequest request, int layer, DrawingBlendingType blending)
         {
-            Queue(request, layer, blending, Matrix.Identity);
+            Queue(request, layer, blending, Matrix.Identity, true);
         }
 
         public static void DrawOnHudLayer(Texture2D texture, Vector2 position, Color color, int layer)
@@ -140,7 +142,7 @@ namespace FloodedRenderEngine.Drawing
         {
             DrawRequest request = new DrawRequest(texture, position, true, sourceRectangle, rotation, scale, origin, false, color, false, false, null);
             request.effects = effects;
-            Queue(request, layer, DrawingBlendingType.AlphaBlend, Matrix.Identity);
+            Queue(request, layer, DrawingBlendingType.AlphaBlend, Matrix.Identity, true);
         }
 
         public static void DrawOnHudLayer(SpriteFont font, string text, Vector2 position, Color color, float rotation,
@@ -149,12 +151,21 @@ namespace FloodedRenderEngine.Drawing
             DrawRequest request = new DrawRequest(font, text, position, true, rotation, new Vector2(scale), color);
             request.pivot = origin;
             request.effects = effects;
-            Queue(request, layer, DrawingBlendingType.AlphaBlend, Matrix.Identity);
+            Queue(request, layer, DrawingBlendingType.AlphaBlend, Matrix.Identity, true);
         }
 
+        /// <summary>A screen-space rectangle is a HUD request, a world one is placed by the camera.</summary>
         public static void DrawFilledRectangle(int layer, Vector2 position, Vector2 size, Color color, bool ignoreCamera, DrawingBlendingType blending)
         {
-            DrawOnLayer(new DrawRequest(whitePixel, position, ignoreCamera, 0f, size, color), layer, blending);
+            DrawRequest request = new DrawRequest(whitePixel, position, ignoreCamera, 0f, size, color);
+            if (ignoreCamera)
+            {
+                DrawOnHudLayer(request, layer, blending);
+            }
+            else
+            {
+                DrawOnLayer(request, layer, blending);
+            }
         }
 
         /// <summary>GPU particles are not simulated; nothing is drawn.</summary>
@@ -162,7 +173,7 @@ namespace FloodedRenderEngine.Drawing
         {
         }
 
-        private static void Queue(DrawRequest request, int layer, DrawingBlendingType blending, Matrix transform)
+        private static void Queue(DrawRequest request, int layer, DrawingBlendingType blending, Matrix transform, bool hud)
         {
             BlendState blend = blending switch
             {
@@ -170,7 +181,7 @@ namespace FloodedRenderEngine.Drawing
                 DrawingBlendingType.NonPremultiplied or DrawingBlendingType.AlphaNonPremultiplied => BlendState.NonPremultiplied,
                 _ => BlendState.AlphaBlend,
             };
-            queue.Add(new QueuedDraw { Request = request, Layer = layer, Blend = blend, Transform = transform });
+            queue.Add(new QueuedDraw { Request = request, Layer = layer, Blend = blend, Transform = transform, Hud = hud });
         }
 
         /// <summary>Draws the queue into the current render target and empties it.</summary>
@@ -184,8 +195,8 @@ namespace FloodedRenderEngine.Drawing
             bool begun = false;
             BlendState blend = null;
             Matrix transform = Matrix.Identity;
-            // OrderByDescending is a stable sort.
-            foreach (QueuedDraw draw in queue.OrderByDescending(d => d.Layer))
+            // OrderBy and ThenByDescending are stable sorts.
+            foreach (QueuedDraw draw in queue.OrderBy(d => d.Hud).ThenByDescending(d => d.Layer))
             {
                 if (!begun || draw.Blend != blend || draw.Transform != transform)
                 {
