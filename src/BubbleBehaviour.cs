@@ -5,8 +5,8 @@ using Microsoft.Xna.Framework;
 internal sealed partial class Bubble
 {
     /// <summary>
-    /// Bombs close in at 6 units (96 pixels) a second; one that comes within 3 units of the buggy,
-    /// or whose fuse burns down, pops.
+    /// Bombs close in at 6 units (96 pixels) a second; one that comes within 3 units of the buggy
+    /// pops. Bombs still live when a wave counts down are added to the target.
     /// </summary>
     private const float Speed = 6.0f;
     private const float PopDistance = 3.0f;
@@ -27,14 +27,12 @@ internal sealed partial class Bubble
     }
 
     /// <summary>
-    /// Brings the bomb back at a pixel position with a new fuse of 12 to 18 seconds; mRowPosition
-    /// holds what is left of it.
+    /// Brings the bomb back, live, at a pixel position.
     /// </summary>
     public void Respawn(Vector2 position)
     {
         IsPopped = false;
         Frame = 0;
-        mRowPosition = RandomHelper.RandomRange(12.0f, 18.0f);
         SetPosition(position);
         mBody.Enabled = true;
         mBody.ResetDynamics();
@@ -49,7 +47,6 @@ internal sealed partial class Bubble
             return;
         }
 
-        mRowPosition -= elapsed;
         Frame++;
 
         Vector2 toPlayer = GameplayScreen.Player.GetPixelPosition() / 16.0f - mBody.Position;
@@ -66,7 +63,7 @@ internal sealed partial class Bubble
         mTrailEmitter.Velocity = -mBody.LinearVelocity * 16.0f;
         mTrailEmitter.Update(elapsed);
 
-        if ((distance < PopDistance && GameplayScreen.Player.IsActive) || mRowPosition <= 0.0f)
+        if (distance < PopDistance && GameplayScreen.Player.IsActive)
         {
             Pop(toPlayer, distance);
         }
@@ -106,9 +103,9 @@ internal sealed partial class Bubble
             return;
         }
 
-        // The glow pulses faster as the fuse burns down.
+        // The glow pulses with the frame count.
         mFuseGlowDrawRequest.position = position;
-        mFuseGlowDrawRequest.scaleRatio = new Vector2(1.0f + 0.25f * (float)Math.Abs(Math.Sin(Frame * 0.1f / Math.Max(1.0f, mRowPosition * 0.25f))));
+        mFuseGlowDrawRequest.scaleRatio = new Vector2(1.0f + 0.25f * (float)Math.Abs(Math.Sin(Frame * 0.1f)));
         DrawingManager.DrawOnLayer(mFuseGlowDrawRequest, 5, DrawingBlendingType.Additive);
 
         mFuseDrawRequest.position = position;
