@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -36,6 +37,9 @@ internal sealed class GameDriver : IDisposable
         FeatureFlags.ContentLoaded = false;
         NetworkScoreComponent.DefaultMaterial = null;
         FloodedRenderEngine.SceneManager.ParticleEffectManager = null;
+        typeof(SignedInGamer).GetField("SignedOut", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        Guide.ShowSignIn(1, false);
+        Guide.IsTrialMode = true;
 
         // Loading threads hand their graphics work to the thread that drives the game.
         Threading.GetField("_mainThreadId", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, Environment.CurrentManagedThreadId);
