@@ -1,9 +1,10 @@
-// Stand-in helper for XNA 4.0's Microsoft.Xna.Framework.Net Begin/End calls: every operation has
-// already finished, the callback runs at once and End reads the stored result.
+// Stand-in helper for the Begin/End calls of XNA 4.0's Microsoft.Xna.Framework.Net and .Storage,
+// compiled into both: every operation has already finished, the callback runs at once and End
+// reads the stored result.
 using System;
 using System.Threading;
 
-namespace Microsoft.Xna.Framework.Net
+namespace Microsoft.Xna.Framework
 {
     sealed class CompletedAsyncResult : IAsyncResult
     {
