@@ -86,10 +86,11 @@ public sealed class SavingTests : IDisposable
     }
 
     [Fact]
-    public void RecordSavedByTheStoragePassIsRankedByTheNextComponent()
+    public void RecordsSavedByEachStoragePassAreRankedByTheNextComponent()
     {
         NetworkScoreComponent first = Fresh();
         first.AddRecord("Ann", 500, "World_x", 1, 3, 12f);
+        Pass(first);
         first.AddRecord("Bea", 700, "World_y", 1, 4, 20f);
         Pass(first);
         Assert.True(File.Exists(SaveFile("highscores.xml")));
