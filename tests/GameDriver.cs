@@ -142,11 +142,33 @@ internal sealed class GameDriver : IDisposable
     }
 
     /// <summary>
+    /// A private field of the object, of its base types, or (given a type) a static one.
+    /// </summary>
+    public static T Field<T>(object target, string name)
+    {
+        for (Type type = target as Type ?? target.GetType(); type != null; type = type.BaseType)
+        {
+            FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic);
+            if (field != null)
+            {
+                return (T)field.GetValue(field.IsStatic ? null : target);
+            }
+        }
+
+        throw new MissingFieldException(name);
+    }
+
+    public bool ExitRequested
+    {
+        get { return Field<bool>(Game, "_shouldExit"); }
+    }
+
+    /// <summary>
     /// Once the game has asked to exit, raises its exiting as MonoGame's loop does.
     /// </summary>
     public void Exit()
     {
-        Assert.True((bool)typeof(Game).GetField("_shouldExit", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Game));
+        Assert.True(ExitRequested);
         typeof(Game).GetMethod("OnExiting", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Game, new object[] { Game, new ExitingEventArgs() });
     }
 

@@ -8,20 +8,6 @@ using Xunit;
 
 public sealed class MenuTests
 {
-    private static object Field(object target, string name)
-    {
-        for (Type type = target as Type ?? target.GetType(); type != null; type = type.BaseType)
-        {
-            FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic);
-            if (field != null)
-            {
-                return field.GetValue(field.IsStatic ? null : target);
-            }
-        }
-
-        throw new MissingFieldException(name);
-    }
-
     private static T Open<T>(GameDriver driver, int entry) where T : GameScreen
     {
         driver.ToMainMenu();
@@ -34,11 +20,6 @@ public sealed class MenuTests
         return driver.Top<T>();
     }
 
-    private static bool ExitRequested(GameDriver driver)
-    {
-        return (bool)Field(driver.Game, "_shouldExit");
-    }
-
     [Fact]
     public void MainMenuSelectionMovesAndStopsAtTheEnds()
     {
@@ -48,14 +29,14 @@ public sealed class MenuTests
             MainMenuScreen menu = driver.Top<MainMenuScreen>();
 
             driver.Press(Keys.Up);
-            Assert.Equal(0, Field(menu, "selectedIndex"));
+            Assert.Equal(0, GameDriver.Field<int>(menu, "selectedIndex"));
             driver.Press(Keys.Down);
-            Assert.Equal(1, Field(menu, "selectedIndex"));
+            Assert.Equal(1, GameDriver.Field<int>(menu, "selectedIndex"));
             for (int i = 0; i < 5; i++)
             {
                 driver.Press(Keys.Down);
             }
-            Assert.Equal(4, Field(menu, "selectedIndex"));
+            Assert.Equal(4, GameDriver.Field<int>(menu, "selectedIndex"));
         }
     }
 
@@ -76,7 +57,7 @@ public sealed class MenuTests
         {
             HighScoreScreen scores = Open<HighScoreScreen>(driver, 1);
 
-            List<ScoreGroup> groups = (List<ScoreGroup>)Field(scores, "mLeaderBoardData");
+            List<ScoreGroup> groups = GameDriver.Field<List<ScoreGroup>>(scores, "mLeaderBoardData");
             Assert.Equal(StringTable.Get(-1914060821), Assert.Single(groups).GetTitle());
             Assert.Equal(StringTable.Get(-1914061037), groups[0][0].PlayerName);
             Assert.Equal(string.Empty, groups[0][0].GetDisplayId());
@@ -92,7 +73,7 @@ public sealed class MenuTests
             driver.Press(Keys.Enter);
             driver.RunUntil(() => driver.Top<HighScoreScreen>() != null && driver.Top<HighScoreScreen>().IsContentLoaded);
 
-            groups = (List<ScoreGroup>)Field(driver.Top<HighScoreScreen>(), "mLeaderBoardData");
+            groups = GameDriver.Field<List<ScoreGroup>>(driver.Top<HighScoreScreen>(), "mLeaderBoardData");
             Assert.Equal("321", Assert.Single(Assert.Single(groups)).GetDisplayId());
             Assert.Equal("1", groups[0][0].Badge);
         }
@@ -104,10 +85,10 @@ public sealed class MenuTests
         using (GameDriver driver = new GameDriver())
         {
             CreditsScreen credits = Open<CreditsScreen>(driver, 2);
-            float start = (float)Field(typeof(CreditsScreen), "_CreditPosition");
+            float start = GameDriver.Field<float>(typeof(CreditsScreen), "_CreditPosition");
 
             driver.Run(1f);
-            Assert.True((float)Field(typeof(CreditsScreen), "_CreditPosition") < start - 50f);
+            Assert.True(GameDriver.Field<float>(typeof(CreditsScreen), "_CreditPosition") < start - 50f);
 
             driver.Press(Keys.Escape);
             driver.RunUntil(() => driver.Top<MainMenuScreen>() != null);
@@ -122,9 +103,9 @@ public sealed class MenuTests
             LoadingScreen settings = Open<LoadingScreen>(driver, 3);
 
             driver.Press(Keys.Left);
-            Assert.Equal(6, Field(settings, "colorSelection"));
+            Assert.Equal(6, GameDriver.Field<int>(settings, "colorSelection"));
             driver.Press(Keys.Right);
-            Assert.Equal(0, Field(settings, "colorSelection"));
+            Assert.Equal(0, GameDriver.Field<int>(settings, "colorSelection"));
 
             driver.Press(Keys.Escape);
             driver.RunUntil(() => driver.Top<MainMenuScreen>() != null);
@@ -140,7 +121,7 @@ public sealed class MenuTests
 
             driver.Press(Keys.Enter);
 
-            Assert.True(ExitRequested(driver));
+            Assert.True(driver.ExitRequested);
             Assert.True(confirm.IsExiting());
         }
     }
@@ -158,7 +139,7 @@ public sealed class MenuTests
             driver.Hold(Keys.Enter, true);
             driver.Frame(1f / 30f);
 
-            Assert.True(ExitRequested(driver));
+            Assert.True(driver.ExitRequested);
         }
     }
 }

@@ -10,11 +10,6 @@ using Xunit;
 
 public sealed class RunTests
 {
-    private static T Field<T>(object target, string name)
-    {
-        return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
-    }
-
     /// <summary>
     /// Play on the main menu, A on the first world, A again once the pause overlay is in, then the
     /// buggy's two-second start delay.
@@ -44,12 +39,12 @@ public sealed class RunTests
             LevelSelectScreen select = driver.Top<LevelSelectScreen>();
 
             driver.Press(Keys.Left);
-            Assert.Equal(0, Field<int>(select, "mIndex"));
+            Assert.Equal(0, GameDriver.Field<int>(select, "mIndex"));
             for (int i = 0; i < 3; i++)
             {
                 driver.Press(Keys.Right);
             }
-            Assert.Equal(2, Field<int>(select, "mIndex"));
+            Assert.Equal(2, GameDriver.Field<int>(select, "mIndex"));
 
             driver.Press(Keys.B);
             driver.RunUntil(() => driver.Top<MainMenuScreen>() != null);
@@ -63,7 +58,7 @@ public sealed class RunTests
         {
             GameplayScreen run = StartFirstWorld(driver);
 
-            Assert.Single(Field<List<TileGrid>>(run, "_terrainTileGrids"));
+            Assert.Single(GameDriver.Field<List<TileGrid>>(run, "_terrainTileGrids"));
             foreach (BombAvoiderData.CollisionRectangleObject wall in GameplayScreen.CurrentMap.CollisionRectangleObjects)
             {
                 Assert.NotNull(Physics.World.TestPoint(wall.CollisionRectangle.Center.ToVector2() / 16f));
@@ -100,7 +95,7 @@ public sealed class RunTests
         using (GameDriver driver = new GameDriver())
         {
             GameplayScreen run = StartFirstWorld(driver);
-            BubbleCollection bombs = Field<BubbleCollection>(run, "_bubbles");
+            BubbleCollection bombs = GameDriver.Field<BubbleCollection>(run, "_bubbles");
 
             driver.RunUntil(() => NetworkScoreComponent.GetScore() == 1, 10f);
             Assert.Single(bombs);
@@ -120,16 +115,16 @@ public sealed class RunTests
             GameplayScreen run = StartFirstWorld(driver);
             Buggy buggy = GameplayScreen.Player;
 
-            Field<BodyPool>(run, "_bodies").Spawn(buggy.GetPixelPosition() / 16f);
+            GameDriver.Field<BodyPool>(run, "_bodies").Spawn(buggy.GetPixelPosition() / 16f);
             driver.RunUntil(() => buggy.Health < 100f, 3f);
             float afterShard = buggy.Health;
 
-            Field<BubbleCollection>(run, "_bubbles").Spawn(buggy.GetPixelPosition() + new Vector2(40f, 0f));
+            GameDriver.Field<BubbleCollection>(run, "_bubbles").Spawn(buggy.GetPixelPosition() + new Vector2(40f, 0f));
             driver.RunUntil(() => buggy.Health < afterShard, 3f);
             Assert.True(buggy.IsActive);
 
             buggy.Health = 40f;
-            CollisionBurstPool pickups = Field<CollisionBurstPool>(run, "_collisionBursts");
+            CollisionBurstPool pickups = GameDriver.Field<CollisionBurstPool>(run, "_collisionBursts");
             pickups.SpawnAt(buggy.GetPixelPosition() / 16f);
             driver.RunUntil(() => buggy.Health == 90f, 3f);
             pickups.SpawnAt(buggy.GetPixelPosition() / 16f);
@@ -150,7 +145,7 @@ public sealed class RunTests
             driver.Run(0.1f);
 
             Assert.False(GameplayScreen.Player.IsActive);
-            Assert.True(Field<bool>(run, "_isNewHighScore"));
+            Assert.True(GameDriver.Field<bool>(run, "_isNewHighScore"));
             ScoreEntry record = NetworkScoreComponent.Instance.GetRecordPage(true, 1)[0];
             Assert.Equal(12, record.Score);
             Assert.Equal("World_Museo Internationale di Scienza Forensi di Roma", record.Details);
@@ -205,16 +200,16 @@ public sealed class RunTests
 
             driver.Hold(Keys.X, true);
             driver.Run(0.5f);
-            Assert.False(Field<bool>(buggy, "hardBoostEffect"));
+            Assert.False(GameDriver.Field<bool>(buggy, "hardBoostEffect"));
 
             buggy.boostCharge = 1f;
             driver.Hold(Keys.E, true);
             driver.Run(0.2f);
-            Assert.True(Field<bool>(buggy, "hardBoostEffect"));
+            Assert.True(GameDriver.Field<bool>(buggy, "hardBoostEffect"));
             driver.Hold(Keys.X, false);
             driver.RunUntil(() => buggy.boostCharge == 0f, 10f);
             driver.Frame(1f / 30f);
-            Assert.False(Field<bool>(buggy, "hardBoostEffect"));
+            Assert.False(GameDriver.Field<bool>(buggy, "hardBoostEffect"));
 
             driver.Run(2.5f);
             Assert.Equal(0f, buggy.boostCharge);

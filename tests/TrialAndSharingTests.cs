@@ -14,11 +14,6 @@ public sealed class TrialAndSharingTests
         return driver.Screens.GetScreens().Count(screen => screen is TrialScreen && !screen.IsExiting());
     }
 
-    private static bool ExitRequested(GameDriver driver)
-    {
-        return (bool)typeof(Game).GetField("_shouldExit", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(driver.Game);
-    }
-
     private static TrialScreen TrialTimeUsedUp(GameDriver driver)
     {
         driver.ToMainMenu();
@@ -44,7 +39,7 @@ public sealed class TrialAndSharingTests
             Assert.True(prompt.IsExiting());
             Assert.True(Guide.IsTrialMode);
             Assert.True(NetworkScoreComponent.IsTrialMode);
-            Assert.False(ExitRequested(driver));
+            Assert.False(driver.ExitRequested);
         }
     }
 
@@ -57,7 +52,7 @@ public sealed class TrialAndSharingTests
 
             driver.Press(Keys.B);
 
-            Assert.True(ExitRequested(driver));
+            Assert.True(driver.ExitRequested);
         }
     }
 
