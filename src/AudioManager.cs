@@ -96,25 +96,32 @@ public sealed class AudioManager : GameComponent
 
     public static void ApplyGlobalVariables()
     {
-        // The music and effects volumes are written to the engine's global variables under these
+        if (s_Instance.mEngine == null)
+        {
+            return;
+        }
+
+        // The music and effects volumes are written to the engine's global variables of the same
         // names.
-        s_Instance.mEngine.SetGlobalVariable("Orientation", NetworkScoreComponent.MusicVolume);
-        s_Instance.mEngine.SetGlobalVariable("Title", NetworkScoreComponent.EffectsVolume);
+        s_Instance.mEngine.SetGlobalVariable("MusicVolume", NetworkScoreComponent.MusicVolume);
+        s_Instance.mEngine.SetGlobalVariable("EffectsVolume", NetworkScoreComponent.EffectsVolume);
     }
     
 
     /// <summary>
-    /// Removes the banks from the tables without disposing them.
+    /// Disposes the category's banks and removes them from the tables.
     /// </summary>
     public static void UnloadBank(SoundCategory sound)
     {
         if (s_Instance.mSoundBanks.ContainsKey( (int)sound))
         {
+            s_Instance.mSoundBanks[(int)sound].Dispose();
             s_Instance.mSoundBanks.Remove( (int)sound);
         }
 
         if (s_Instance.mWaveBanks.ContainsKey( (int)sound))
         {
+            s_Instance.mWaveBanks[(int)sound].Dispose();
             s_Instance.mWaveBanks.Remove( (int)sound);
         }
     }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
 using Xunit;
@@ -180,6 +181,9 @@ public sealed class SavingTests : IDisposable
         {
             driver.ToMainMenu();
             Assert.NotNull(NetworkScoreComponent.Instance.ActiveStorageDevice);
+            AudioEngine engine = GameDriver.Field<AudioEngine>(GameDriver.Field<AudioManager>(typeof(AudioManager), "s_Instance"), "mEngine");
+            Assert.Equal(NetworkScoreComponent.MusicVolume, engine.GetGlobalVariable("MusicVolume"));
+            Assert.Equal(NetworkScoreComponent.EffectsVolume, engine.GetGlobalVariable("EffectsVolume"));
             NetworkScoreComponent.Instance.AddRecord(PlayerIndex.One, 777, "World_Fuzzy", 1, 2, 30f);
             driver.Run(0.5f);
 
