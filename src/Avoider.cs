@@ -664,8 +664,11 @@ internal sealed class TitleScreen : GameScreen
                 }
                 catch
                 {
+                    // As for a cancelled selector, the controller is freed so any pad can start
+                    // again.
                     isSelectingStorage = false;
                     selectorOpen = false;
+                    controllingIndex = -1;
                 }
             }
         }
@@ -673,9 +676,9 @@ internal sealed class TitleScreen : GameScreen
     }
     public override void HandleInput(InputState input)
     {
-        // The && binds tighter than ||, so the controllingIndex < 0 test applies only to the Enter
-        // key. A, Start and keyboard A are accepted whenever controllingIndex is below 1.
-        if (waitingForStart && controllingIndex < 1)
+        // Input is taken only while no controller holds control. The && binds tighter than ||,
+        // so the inner controllingIndex < 0 test applies only to the Enter key.
+        if (waitingForStart && controllingIndex < 0)
         {
             pressedIndex = -1;
 			PlayerIndex player = PlayerIndex.One;

@@ -169,9 +169,9 @@ public sealed class MenuEntry
             position,
             mPlayButtonSource,
             Color.White,
-            1.0f - bubbleScale,
+            0.0f,
             new Vector2(mPlayButtonSource.Width * 0.5f, mPlayButtonSource.Height * 0.5f),
-            1.0f,
+            bubbleScale,
             SpriteEffects.FlipHorizontally,
             0.0f,
             1);

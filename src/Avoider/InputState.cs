@@ -224,14 +224,14 @@ namespace Avoider
         /// </summary>
         public bool PausePressed()
         {
-            // With no player given, pause is Escape or Start; the per-player overload below checks
-            // A instead.
+            // Pause is Escape or Start, from any player or, in the overload below, from the given
+            // one.
             return IsKeyPressed(Keys.Escape) || IsButtonPressed(Buttons.Start);
         }
 
         public bool PausePressed(PlayerIndex _player)
         {
-            return IsKeyPressed(Keys.A, _player) || IsButtonPressed(Buttons.A, _player);
+            return IsKeyPressed(Keys.Escape, _player) || IsButtonPressed(Buttons.Start, _player);
         }
         #endregion
 
