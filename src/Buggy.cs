@@ -243,6 +243,7 @@ sealed class Buggy
         leftSpring.Position = scaledDown + thruster1Offset;
         rightWheel.Position = scaledDown + wheelOffset;
         leftWheel.Position = scaledDown + wheel2Offset;
+        laptopBase.Enabled = rightSpring.Enabled = leftSpring.Enabled = rightWheel.Enabled = leftWheel.Enabled = true;
     }
 
     /// <summary>
@@ -536,6 +537,6 @@ sealed class Buggy
     public void Deactivate()
     {
         IsActive = false;
-        laptopBase.Enabled = false;
+        laptopBase.Enabled = rightSpring.Enabled = leftSpring.Enabled = rightWheel.Enabled = leftWheel.Enabled = false;
     }
 }

@@ -36,8 +36,8 @@ sealed class LevelSelectScreen : GameScreen
     }
 
     /// <summary>
-    /// Content is loaded on a background thread. Until DoLoadContent has created the lists, Draw
-    /// and HandleInput can run against null lists.
+    /// Content is loaded on a background thread. The screen manager calls Draw and HandleInput
+    /// only once DoLoadContent has filled the lists and set IsContentLoaded.
     /// </summary>
     public override void LoadContent()
     {
@@ -47,12 +47,13 @@ sealed class LevelSelectScreen : GameScreen
 
     public override void UnloadContent()
     {
-        // This throws if the screen is unloaded before the background load has created the lists.
-        mLevelNames.Clear();
+        // The lists are still null if the screen is unloaded before the background load has
+        // created them.
+        if (mLevelNames != null) mLevelNames.Clear();
         mLevelNames = null;
-        mPicturesToLevels.Clear();
+        if (mPicturesToLevels != null) mPicturesToLevels.Clear();
         mPicturesToLevels = null;
-        mLevelIndices.Clear();
+        if (mLevelIndices != null) mLevelIndices.Clear();
         mLevelIndices = null;
 
         mSelectionBackground = null;

@@ -48,6 +48,9 @@ public sealed class RunTests
 
             driver.Press(Keys.B);
             driver.RunUntil(() => driver.Top<MainMenuScreen>() != null);
+
+            // Unloaded before its loader has made the lists, as a sign-out can do.
+            new LevelSelectScreen().UnloadContent();
         }
     }
 
@@ -149,6 +152,9 @@ public sealed class RunTests
             ScoreEntry record = NetworkScoreComponent.Instance.GetRecordPage(true, 1)[0];
             Assert.Equal(12, record.Score);
             Assert.Equal("World_Museo Internationale di Scienza Forensi di Roma", record.Details);
+            SparkPool sparks = GameDriver.Field<SparkPool>(run, "_sparks");
+            Assert.NotEmpty(sparks);
+            Assert.DoesNotContain(sparks, spark => spark.IsActive);
 
             driver.Press(Keys.X);
             Assert.False(NetworkScoreComponent.IsMenuOpen);

@@ -56,9 +56,9 @@ namespace Avoider
             IsActive = true;
 
             Alpha= 0;
-            // The lifetime is effectively endless, so a spark is only retired when Deactivate is
-            // called from outside.
-            LifeTime = Single.MaxValue;
+            // The throw stops within a second and the spark lands by about 2.25 s; it fades out over
+            // its last second and then goes inactive, free for reuse.
+            LifeTime = 3f;
         }
 
         //move around the alive actors...
@@ -102,7 +102,7 @@ namespace Avoider
         //Draw...
         public void Draw(float timeDelta)
         {
-            // With the endless lifetime this clamps to 1, so the sprite stays fully visible.
+            // Fully visible until the last second of the lifetime, then fading to nothing.
             float CurrentAlpha = MathHelper.Clamp(LifeTime, 0, 1);
 
             //draw explosion...
