@@ -190,8 +190,9 @@ public sealed class FeatureFlags : DrawableGameComponent
         CurrentParticleEffect.LoadMaterials(content);
 
 
-        // The tile material is built only once and shared through DefaultMaterial. Each tile's
-        // index is its position in the tileset list.
+        // The tile material is built once per content load, as UnloadContent drops it with its
+        // texture, and shared through DefaultMaterial. Each tile's index is its position in the
+        // tileset list.
         if (NetworkScoreComponent.DefaultMaterial==null)
         {
             FloodedRenderEngine.Material tileMaterial = new FloodedRenderEngine.Material();
@@ -261,6 +262,8 @@ public sealed class FeatureFlags : DrawableGameComponent
         // Everything loaded through this manager is released. The fields are then nulled so
         // nothing draws disposed assets.
         content.Unload();
+        NetworkScoreComponent.DefaultMaterial = null;
+        SignedInGamer.SignedOut -= OnSignedOut;
         FloodedRenderEngine.SceneItems.ParticleEffect CurrentParticleEffect = (FloodedRenderEngine.SceneItems.ParticleEffect)SceneManager.ActiveScene.GetTemplateItem(FloodedRenderEngine.Constants.Type_ParticleEffect);
         CurrentParticleEffect.UnloadMaterials();
         _backgroundText = null;

@@ -134,6 +134,9 @@ internal sealed class GameplayScreen : GameScreen
         _gaugeNeedle = null;
         _carHealth = null;
         _planeHealth = null;
+        if (_levelBackgroundRenderTarget != null) _levelBackgroundRenderTarget.Dispose();
+        _levelBackgroundRenderTarget = null;
+        _blackScreenLevelBackgroundTexture = null;
 
         // Motors are stopped on all four pads so that rumble does not continue after the screen
         // closes.
@@ -617,26 +620,34 @@ internal sealed class GameplayScreen : GameScreen
     private void PlaySong()
     {
         isPlayingSong = true;
-        // Next(0, 4) picks one of four tracks, and case 3 falls to default.
-        var randomNumber = RandomHelper.GetRandom().Next(0, 4);
-        switch (randomNumber)
+        // Any failure to load or play is swallowed, as in Update: on this worker thread it would
+        // end the game, and the flag is cleared so a later check tries again.
+        try
         {
-            case 0:
-                _songToPlay = GetScreenManager().GetContent().Load<Song>(StringTable.Get(-1914063717));
-                break;
-            case 1:
-                _songToPlay = GetScreenManager().GetContent().Load<Song>(StringTable.Get(-1914063743));
-                break;
-            case 2:
-                _songToPlay = GetScreenManager().GetContent().Load<Song>(StringTable.Get(-1914063697));
-                break;
-            default:
-                _songToPlay = GetScreenManager().GetContent().Load<Song>(StringTable.Get(-1914063660));
-                break;
-        }
+            // Next(0, 4) picks one of four tracks, and case 3 falls to default.
+            var randomNumber = RandomHelper.GetRandom().Next(0, 4);
+            switch (randomNumber)
+            {
+                case 0:
+                    _songToPlay = GetScreenManager().GetContent().Load<Song>(StringTable.Get(-1914063717));
+                    break;
+                case 1:
+                    _songToPlay = GetScreenManager().GetContent().Load<Song>(StringTable.Get(-1914063743));
+                    break;
+                case 2:
+                    _songToPlay = GetScreenManager().GetContent().Load<Song>(StringTable.Get(-1914063697));
+                    break;
+                default:
+                    _songToPlay = GetScreenManager().GetContent().Load<Song>(StringTable.Get(-1914063660));
+                    break;
+            }
 
-        MediaPlayer.Volume = NetworkScoreComponent.MusicVolume;
-        MediaPlayer.Play(_songToPlay);
+            MediaPlayer.Volume = NetworkScoreComponent.MusicVolume;
+            MediaPlayer.Play(_songToPlay);
+        }
+        catch
+        {
+        }
         isPlayingSong = false;
     }
 
@@ -652,6 +663,7 @@ internal sealed class GameplayScreen : GameScreen
             // the background.
             if (_levelBackgroundRenderTarget == null || _levelBackgroundRenderTarget.Width != _screenBackgroundTexture.Width)
             {
+                if (_levelBackgroundRenderTarget != null) _levelBackgroundRenderTarget.Dispose();
                 _levelBackgroundRenderTarget = new RenderTarget2D(
                     GetScreenManager().GetGraphicsDevice(),
                     _screenBackgroundTexture.Width, _screenBackgroundTexture.Height,

@@ -88,7 +88,7 @@ public sealed class MessageBoxScreen : GameScreen
 
     #region Események, delegáció
 
-    private static float lowerMessageSizeFactor = 0.7f;
+    private float lowerMessageSizeFactor = 0.7f;
     private static float upperMessageSizeFactor = 1.0f;
 
     //Yes Click Delegate
@@ -318,9 +318,9 @@ public sealed class MessageBoxScreen : GameScreen
             // Keeps the scaled body text no taller than 270 pixels so it fits on the background.
             if (GetScreenManager().GetPrimaryFont().MeasureString(textB).Y * lowerMessageSizeFactor > 270)
             {
-                // The factor is static, so a shrink here carries over to every later message box.
-                // For example, a body 540 high at 0.7 scales to 378, which is over 270, so the
-                // factor becomes 270 / 540 = 0.5.
+                // The factor belongs to this box, so a shrink here does not carry over to later
+                // message boxes. For example, a body 540 high at 0.7 scales to 378, which is over
+                // 270, so the factor becomes 270 / 540 = 0.5.
                 lowerMessageSizeFactor = 270 / GetScreenManager().GetPrimaryFont().MeasureString(textB).Y;
             }
 

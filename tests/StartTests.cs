@@ -1,3 +1,4 @@
+using System.Reflection;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -26,6 +27,23 @@ public sealed class StartTests
             Assert.IsType<IntroScreen>(driver.Top<GameScreen>());
 
             driver.RunUntil(() => driver.Screens.GetScreenCount() == 1 && driver.Top<TitleScreen>() != null, 10f);
+        }
+    }
+
+    [Fact]
+    public void ReloadedContentRebuildsTheTileMaterial()
+    {
+        using (GameDriver driver = new GameDriver())
+        {
+            driver.ToMainMenu();
+
+            // As MonoGame does when the graphics device is recreated.
+            typeof(FeatureFlags).GetMethod("UnloadContent", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(driver.Screens, null);
+            typeof(FeatureFlags).GetMethod("LoadContent", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(driver.Screens, null);
+
+            Assert.False(NetworkScoreComponent.DefaultMaterial.Texture.IsDisposed);
+            driver.RunUntil(() => driver.Top<MainMenuScreen>().IsContentLoaded);
+            driver.Run(0.2f);
         }
     }
 
