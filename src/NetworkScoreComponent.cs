@@ -234,7 +234,7 @@ public sealed class NetworkScoreComponent : GameComponent
             // still returns true.
             try
             {
-                Stream data = saveSource.OpenFile(configFile, FileMode.Open);
+                using Stream data = saveSource.OpenFile(configFile, FileMode.Open);
 
                 XmlReader xmlReader = XmlReader.Create(data);
                 xmlReader.ReadStartElement();
@@ -954,11 +954,11 @@ public sealed class NetworkScoreComponent : GameComponent
             {
                 if (creatingSession)
                 {
-                    NetworkSession.EndCreate(sessionTask);
+                    NetworkSession.EndCreate(sessionTask).Dispose();
                 }
                 else if (joiningSession)
                 {
-                    NetworkSession.EndJoin(sessionTask);
+                    NetworkSession.EndJoin(sessionTask).Dispose();
                 }
                 else
                 {
@@ -1309,9 +1309,9 @@ public sealed class NetworkScoreComponent : GameComponent
 
                     foreach (AvailableNetworkSession aNetSession in sessions)
                     {
-                        // Hosts already recorded in gamertags are skipped. If several new hosts
-                        // are found, each BeginJoin overwrites sessionTask, so only the last join
-                        // is completed.
+                        // Hosts already recorded in gamertags are skipped. Only the first new host
+                        // is joined, since sessionTask holds one join; the next search finds the
+                        // others.
                         if (!gamertags.ContainsKey(aNetSession.HostGamertag))
                         {
                             joiningSession = true;
@@ -1319,6 +1319,8 @@ public sealed class NetworkScoreComponent : GameComponent
                             sessionTask = NetworkSession.BeginJoin(aNetSession, null, null);
 
                             delay = 0f;
+
+                            break;
                         }
                     }
 
@@ -1353,9 +1355,10 @@ public sealed class NetworkScoreComponent : GameComponent
         }
         catch
         {
-            // Any failure while creating, finding or joining drops the session state and backs off
-            // for 15 seconds.
+            // Any failure while creating, finding or joining disposes and drops the session state
+            // and backs off for 15 seconds.
             sessionTask = null;
+            if (localSession != null) localSession.Dispose();
             localSession = null;
             delay = 15f;
         }
@@ -1457,6 +1460,7 @@ public sealed class NetworkScoreComponent : GameComponent
                                     // The serialised entry failed, so the written type byte is
                                     // discarded to keep the next packet free of the failed entry.
                                     packetWriter.Flush();
+                                    packetWriter.BaseStream.SetLength(0);
                                 }
                             }
 
@@ -1478,6 +1482,7 @@ public sealed class NetworkScoreComponent : GameComponent
             }
             catch (Exception)
             {
+                if (localSession != null) localSession.Dispose();
                 localSession = null;
                 // A networking failure effectively stops session searching for good, because delay
                 // becomes 1e30 seconds.

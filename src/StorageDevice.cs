@@ -73,7 +73,7 @@ return container.CreateFile( fileName);
         public void CopyFile(string FROM, string TO)
         {
 
-            Stream DataFrom=container.OpenFile(FROM, FileMode.Open);
+            using Stream DataFrom=container.OpenFile(FROM, FileMode.Open);
 
             Stream fileTo=container.CreateFile(TO);
 
