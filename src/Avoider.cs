@@ -120,7 +120,7 @@ internal sealed class CollisionBurst
                 ParticleSystem particles = 
 					SceneManager
 						.ParticleEffectManager
-						.GetParticleSystem(0);
+						.GetParticleSystem((int)ParticleEffectNames.CarExplosion);
                 {
 					{
 						// 50 particles at the pickup's pixel position, with zero velocity.
@@ -309,10 +309,10 @@ internal sealed class IntroScreen : GameScreen
     {
         SceneManager.ParticleEffectManager.
 			RegisterParticleEffect
-				(0, ParticleAssets.IntroSmokeLeft.ToString(), 1);
+				((int)ParticleAssets.IntroSmokeLeft, ParticleAssets.IntroSmokeLeft.ToString(), 1);
         SceneManager.ParticleEffectManager.
 			RegisterParticleEffect
-				(1, ParticleAssets.IntroSmokeRight.ToString(), 1);
+				((int)ParticleAssets.IntroSmokeRight, ParticleAssets.IntroSmokeRight.ToString(), 1);
         // Textures load on a worker thread. base.LoadContent runs only after all three are loaded,
         // through FinishLoading.
         new System.Threading.Thread(new System.Threading.ThreadStart(LoadTextures)).Start();
@@ -323,9 +323,9 @@ internal sealed class IntroScreen : GameScreen
         subtitleTexture = null;
         backdropTexture = null;
         SceneManager.ParticleEffectManager.
-			UnregisterParticleEffect(0);
+			UnregisterParticleEffect((int)ParticleAssets.IntroSmokeLeft);
         SceneManager.ParticleEffectManager.
-			UnregisterParticleEffect(1);
+			UnregisterParticleEffect((int)ParticleAssets.IntroSmokeRight);
         base.UnloadContent();
     }
     public override void Update(float elapsed, bool otherScreenHasFocus, bool coveredByOtherScreen)
@@ -404,7 +404,7 @@ internal sealed class IntroScreen : GameScreen
 
                         SceneManager.ParticleEffectManager.SpawnEffect
 						(
-							0,
+							(int)ParticleAssets.IntroSmokeLeft,
 							new Vector2
 							(
 								(GetScreenManager().GetGraphicsDevice().Viewport.Width - logoTexture.Width) / 2f,
@@ -414,7 +414,7 @@ internal sealed class IntroScreen : GameScreen
 						);
                         SceneManager.ParticleEffectManager.SpawnEffect
 						(
-							1,
+							(int)ParticleAssets.IntroSmokeRight,
 							new Vector2
 							(
 								(GetScreenManager().GetGraphicsDevice().Viewport.Width + logoTexture.Width) / 2f,
@@ -506,7 +506,7 @@ internal sealed class IntroScreen : GameScreen
                 new Vector2(NetworkScoreComponent.ScaleFactor),
                 Vector2.Zero,
                 false,
-                new Color(255, 255, 255) * this.logoAlpha,
+                Color.White * this.logoAlpha,
                 false,
                 false,
                 null
@@ -525,7 +525,7 @@ internal sealed class IntroScreen : GameScreen
 				(float)backdropTexture.Height * NetworkScoreComponent.ScaleFactor
 			), 
 			default(Rectangle?), 
-			new Color(255, 255, 255) * 
+			Color.White * 
 				Math.Max(Math.Min(this.backdropAlpha, 1f), 0f), 
 			0f, 
 			Vector2.Zero, 
@@ -544,7 +544,7 @@ internal sealed class IntroScreen : GameScreen
             this.logoTexture,
             position,
             default(Rectangle?),
-            new Color(255, 255, 255) * this.logoAlpha,
+            Color.White * this.logoAlpha,
             0f,
             Vector2.Zero,
             NetworkScoreComponent.ScaleFactor,
@@ -743,7 +743,7 @@ internal sealed class TitleScreen : GameScreen
             1
         );
 
-        Color color = new Color(1f, 1f, 1f) * alpha;
+        Color color = Color.White * alpha;
         DrawingManager.DrawOnHudLayer
         (
             titleTexture,
@@ -795,7 +795,7 @@ internal sealed class TitleScreen : GameScreen
                 this.GetScreenManager().GetPrimaryFont(),
                 prompt,
                 new Vector2(NetworkScoreComponent.BackBufferSize.X * 0.5f, NetworkScoreComponent.BackBufferSize.Y - 300f * NetworkScoreComponent.ScaleFactor),
-                new Color(1f, 1f, 1f) * (1f - this.GetTransitionPosition()) * 0.3f,
+                Color.White * (1f - this.GetTransitionPosition()) * 0.3f,
                 0f,
                 this.GetScreenManager().GetPrimaryFont().MeasureString(prompt) * 0.5f,
                 NetworkScoreComponent.ScaleFactor * 0.6f,

@@ -22,7 +22,7 @@ internal sealed class BackgroundScreen : GameScreen
         mOpacity = 0.0f;
 
         Camera camera = new Camera();
-        camera.ViewPortPosition = new Point(0, 0);
+        camera.ViewPortPosition = Point.Zero;
         camera.ViewPortSize = NetworkScoreComponent.BackBufferSize;
         camera.ZoomTarget = new Vector2(1.0f);
         camera.ViewPortIndex = 0;

@@ -58,8 +58,8 @@ internal sealed partial class Bubble
         
         // Emitters start at the body position scaled by 16, taken before SetPosition, so the
         // origin.
-        mBombEmitter = new PersonalParticleEmittor(60, FloodedRenderEngine.SceneManager.ParticleEffectManager.GetParticleSystem(2), mBody.Position * 16.0f, Vector2.Zero, false );
-        mTrailEmitter = new PersonalParticleEmittor(60, FloodedRenderEngine.SceneManager.ParticleEffectManager.GetParticleSystem(2), mBody.Position * 16.0f, Vector2.Zero, false);
+        mBombEmitter = new PersonalParticleEmittor(60, FloodedRenderEngine.SceneManager.ParticleEffectManager.GetParticleSystem((int)ParticleEffectNames.ShipSmoke), mBody.Position * 16.0f, Vector2.Zero, false );
+        mTrailEmitter = new PersonalParticleEmittor(60, FloodedRenderEngine.SceneManager.ParticleEffectManager.GetParticleSystem((int)ParticleEffectNames.ShipSmoke), mBody.Position * 16.0f, Vector2.Zero, false);
 
         SetPosition(position);
     }

@@ -183,9 +183,9 @@ sealed class Buggy
 
         #region Creating particles
 
-        thrusterContactParticles = new PersonalParticleEmittor(20f, SceneManager.ParticleEffectManager.GetParticleSystem(6), laptopBase.Position * 16f, Vector2.Zero, false);
-        trailParticles = new PersonalParticleEmittor(20f, SceneManager.ParticleEffectManager.GetParticleSystem(5), laptopBase.Position * 16f, Vector2.Zero, false);
-        turboParticles = new PersonalParticleEmittor(60f, SceneManager.ParticleEffectManager.GetParticleSystem(7), laptopBase.Position * 16f, Vector2.Zero, false);
+        thrusterContactParticles = new PersonalParticleEmittor(20f, SceneManager.ParticleEffectManager.GetParticleSystem((int)ParticleEffectNames.CarExhaustSmoke), laptopBase.Position * 16f, Vector2.Zero, false);
+        trailParticles = new PersonalParticleEmittor(20f, SceneManager.ParticleEffectManager.GetParticleSystem((int)ParticleEffectNames.CarDustSmoke), laptopBase.Position * 16f, Vector2.Zero, false);
+        turboParticles = new PersonalParticleEmittor(60f, SceneManager.ParticleEffectManager.GetParticleSystem((int)ParticleEffectNames.CarBoost), laptopBase.Position * 16f, Vector2.Zero, false);
 
         #endregion
 

@@ -396,7 +396,7 @@ public sealed class FeatureFlags : DrawableGameComponent
     {
         // The scene, background and screens are drawn into target 0, which is then copied to the
         // back buffer.
-        DrawingManager.RenderTargetManager.SwitchTo((RenderTargetInstance)0);
+        DrawingManager.RenderTargetManager.SwitchTo(RenderTargetInstance.Primary);
         float time = (float)gameTime.ElapsedGameTime.TotalSeconds;
         FloodedRenderEngine.FloodedCore.DrawIceCreamScene(GetGraphicsDevice(), time, SceneManager.ActiveScene);
 
@@ -442,12 +442,12 @@ public sealed class FeatureFlags : DrawableGameComponent
         GetGraphicsDevice().Clear(Color.Black);
         DrawingManager.IgnoreClearBeforeRendering = true;
         FloodedRenderEngine.FloodedCore.RenderIceCream();
-        DrawingManager.RenderTargetManager.SwitchTo((RenderTargetInstance)3);
-        DrawingManager.RenderTargetManager.ResolveToTexture((RenderTargetInstance)0);
+        DrawingManager.RenderTargetManager.SwitchTo(RenderTargetInstance.BackBuffer);
+        DrawingManager.RenderTargetManager.ResolveToTexture(RenderTargetInstance.Primary);
 
         GetSpriteBatch().Begin(SpriteSortMode.Immediate, BlendState.Opaque);
         // Opaque blending replaces the back buffer pixels outright, ignoring the target's alpha.
-        GetSpriteBatch().Draw(DrawingManager.RenderTargetManager.GetTexture((RenderTargetInstance)0), Vector2.Zero, Color.White);
+        GetSpriteBatch().Draw(DrawingManager.RenderTargetManager.GetTexture(RenderTargetInstance.Primary), Vector2.Zero, Color.White);
         GetSpriteBatch().End();
     }
     public void ShowTrialScreen()
@@ -642,7 +642,7 @@ public sealed class FeatureFlags : DrawableGameComponent
     {
         Viewport viewport = GetGraphicsDevice().Viewport;
 
-        DrawingManager.DrawFilledRectangle(layer, new Vector2(0f, 0f), new Vector2((float)viewport.Width, (float)viewport.Height), new Color(0, 0, 0) * alpha, true, (DrawingBlendingType)2);
+        DrawingManager.DrawFilledRectangle(layer, Vector2.Zero, new Vector2((float)viewport.Width, (float)viewport.Height), Color.Black * alpha, true, DrawingBlendingType.NonPremultiplied);
     }
 
 

@@ -78,7 +78,7 @@ internal sealed class GameplayScreen : GameScreen
         this._levelGroupLocation = _filePathLocation;
         mapMultiplier = _ScoreMultiplier;
         SceneCamera = new FloodedRenderEngine.SceneItems.Camera();
-        SceneCamera.ViewPortPosition = new Point(0, 0);
+        SceneCamera.ViewPortPosition = Point.Zero;
         SceneCamera.ViewPortSize = NetworkScoreComponent.BackBufferSize;
         SceneCamera.ZoomTarget = new Vector2(1f);
         SceneCamera.ViewPortIndex = 0;
@@ -92,7 +92,7 @@ internal sealed class GameplayScreen : GameScreen
 
         _dimScreenTimer = 0f;
         _dimScreen = true;
-        TimeSpan waitTime = TimeSpan.FromSeconds(0);
+        TimeSpan waitTime = TimeSpan.Zero;
         SetTransitionOnTime(waitTime);
         SetTransitionOffTime(waitTime);
     }
@@ -111,14 +111,14 @@ internal sealed class GameplayScreen : GameScreen
     public override void UnloadContent()
     {
         // This matches the eight particle systems registered in ThreadedLoadContent, slots 0 to 7.
-        FloodedRenderEngine.SceneManager.ParticleEffectManager.UnregisterParticleSystem(0);
-        FloodedRenderEngine.SceneManager.ParticleEffectManager.UnregisterParticleSystem(1);
-        FloodedRenderEngine.SceneManager.ParticleEffectManager.UnregisterParticleSystem(2);
-        FloodedRenderEngine.SceneManager.ParticleEffectManager.UnregisterParticleSystem(3);
-        FloodedRenderEngine.SceneManager.ParticleEffectManager.UnregisterParticleSystem(4);
-        FloodedRenderEngine.SceneManager.ParticleEffectManager.UnregisterParticleSystem(5);
-        FloodedRenderEngine.SceneManager.ParticleEffectManager.UnregisterParticleSystem(6);
-        FloodedRenderEngine.SceneManager.ParticleEffectManager.UnregisterParticleSystem(7);
+        FloodedRenderEngine.SceneManager.ParticleEffectManager.UnregisterParticleSystem((int)ParticleEffectNames.CarExplosion);
+        FloodedRenderEngine.SceneManager.ParticleEffectManager.UnregisterParticleSystem((int)ParticleEffectNames.CarExplosion2);
+        FloodedRenderEngine.SceneManager.ParticleEffectManager.UnregisterParticleSystem((int)ParticleEffectNames.ShipSmoke);
+        FloodedRenderEngine.SceneManager.ParticleEffectManager.UnregisterParticleSystem((int)ParticleEffectNames.Explosion);
+        FloodedRenderEngine.SceneManager.ParticleEffectManager.UnregisterParticleSystem((int)ParticleEffectNames.ExplosionSmoke);
+        FloodedRenderEngine.SceneManager.ParticleEffectManager.UnregisterParticleSystem((int)ParticleEffectNames.CarDustSmoke);
+        FloodedRenderEngine.SceneManager.ParticleEffectManager.UnregisterParticleSystem((int)ParticleEffectNames.CarExhaustSmoke);
+        FloodedRenderEngine.SceneManager.ParticleEffectManager.UnregisterParticleSystem((int)ParticleEffectNames.CarBoost);
         MediaPlayer.Stop();
         Physics.World.Clear();
         SharedAssets.UnloadTexture();
@@ -433,7 +433,7 @@ internal sealed class GameplayScreen : GameScreen
                                 _enemySpawnTime = 4f;
                                 NetworkScoreComponent.SetScore(NetworkScoreComponent.GetScore() + 1);
 
-                                _bubbles.Spawn(new Vector2(0f, 0f));
+                                _bubbles.Spawn(Vector2.Zero);
 
                                 // Every even-numbered wave also adds one homing seeker.
                                 if (NetworkScoreComponent.GetScore() > 0 && NetworkScoreComponent.GetScore() % 2 == 0)
@@ -715,7 +715,7 @@ internal sealed class GameplayScreen : GameScreen
 
         spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend);
 
-        spriteBatch.Draw(_screenBackgroundTexture, new Vector2(0f, 0f),
+        spriteBatch.Draw(_screenBackgroundTexture, Vector2.Zero,
             new Rectangle(0, 0, _screenBackgroundTexture.Width, _screenBackgroundTexture.Height), Color.White, 0f, Vector2.Zero,
             1f, SpriteEffects.None, 0f);
 
@@ -740,12 +740,12 @@ internal sealed class GameplayScreen : GameScreen
 
         _reverseEffect.Parameters[StringTable.Get(-1914063184)].SetValue(s);
         _reverseEffect.CurrentTechnique.Passes[0].Apply();
-        spriteBatch.Draw(_distortionTexture, new Vector2(0f, 0f), new Rectangle(0, 0, _distortionTexture.Width, _distortionTexture.Height), Color.White, 0f, Vector2.Zero, 1f, SpriteEffects.None, 0f);
+        spriteBatch.Draw(_distortionTexture, Vector2.Zero, new Rectangle(0, 0, _distortionTexture.Width, _distortionTexture.Height), Color.White, 0f, Vector2.Zero, 1f, SpriteEffects.None, 0f);
         spriteBatch.End();
 
         spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend);
 
-        spriteBatch.Draw(_gameOver, new Vector2(0f, 0f), new Rectangle(0, 0, _gameOver.Width, _gameOver.Height), Color.White, 0f, Vector2.Zero,
+        spriteBatch.Draw(_gameOver, Vector2.Zero, new Rectangle(0, 0, _gameOver.Width, _gameOver.Height), Color.White, 0f, Vector2.Zero,
             1f, SpriteEffects.None, 0f);
 
         spriteBatch.DrawString(font, NetworkScoreComponent.ScoreText, new Vector2(154, 94),
@@ -954,14 +954,14 @@ internal sealed class GameplayScreen : GameScreen
             FloodedRenderEngine.SceneManager.ActiveScene.Materials.Add(NetworkScoreComponent.DefaultMaterial);
         }
 
-        FloodedRenderEngine.SceneManager.ParticleEffectManager.RegisterParticleSystem(0, ParticleEffectNames.CarExplosion.ToString());
-        FloodedRenderEngine.SceneManager.ParticleEffectManager.RegisterParticleSystem(1, ParticleEffectNames.CarExplosion2.ToString());
-        FloodedRenderEngine.SceneManager.ParticleEffectManager.RegisterParticleSystem(2, ParticleEffectNames.ShipSmoke.ToString());
-        FloodedRenderEngine.SceneManager.ParticleEffectManager.RegisterParticleSystem(3, ParticleEffectNames.Explosion.ToString());
-        FloodedRenderEngine.SceneManager.ParticleEffectManager.RegisterParticleSystem(4, ParticleEffectNames.ExplosionSmoke.ToString());
-        FloodedRenderEngine.SceneManager.ParticleEffectManager.RegisterParticleSystem(5, ParticleEffectNames.CarDustSmoke.ToString());
-        FloodedRenderEngine.SceneManager.ParticleEffectManager.RegisterParticleSystem(6, ParticleEffectNames.CarExhaustSmoke.ToString());
-        FloodedRenderEngine.SceneManager.ParticleEffectManager.RegisterParticleSystem(7, ParticleEffectNames.CarBoost.ToString());
+        FloodedRenderEngine.SceneManager.ParticleEffectManager.RegisterParticleSystem((int)ParticleEffectNames.CarExplosion, ParticleEffectNames.CarExplosion.ToString());
+        FloodedRenderEngine.SceneManager.ParticleEffectManager.RegisterParticleSystem((int)ParticleEffectNames.CarExplosion2, ParticleEffectNames.CarExplosion2.ToString());
+        FloodedRenderEngine.SceneManager.ParticleEffectManager.RegisterParticleSystem((int)ParticleEffectNames.ShipSmoke, ParticleEffectNames.ShipSmoke.ToString());
+        FloodedRenderEngine.SceneManager.ParticleEffectManager.RegisterParticleSystem((int)ParticleEffectNames.Explosion, ParticleEffectNames.Explosion.ToString());
+        FloodedRenderEngine.SceneManager.ParticleEffectManager.RegisterParticleSystem((int)ParticleEffectNames.ExplosionSmoke, ParticleEffectNames.ExplosionSmoke.ToString());
+        FloodedRenderEngine.SceneManager.ParticleEffectManager.RegisterParticleSystem((int)ParticleEffectNames.CarDustSmoke, ParticleEffectNames.CarDustSmoke.ToString());
+        FloodedRenderEngine.SceneManager.ParticleEffectManager.RegisterParticleSystem((int)ParticleEffectNames.CarExhaustSmoke, ParticleEffectNames.CarExhaustSmoke.ToString());
+        FloodedRenderEngine.SceneManager.ParticleEffectManager.RegisterParticleSystem((int)ParticleEffectNames.CarBoost, ParticleEffectNames.CarBoost.ToString());
 
         var content = GetScreenManager().GetContent();
 

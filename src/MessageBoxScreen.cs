@@ -292,7 +292,7 @@ public sealed class MessageBoxScreen : GameScreen
         // Darkens the screens behind this one, fading in with the transition.
         GetScreenManager().DrawFadeOverlay(GetTransitionAlpha() * 0.9f, 1);
 
-        Color color = new Color(255, 255, 255) * GetTransitionAlpha();
+        Color color = Color.White * GetTransitionAlpha();
 
 
         DrawingManager.DrawOnHudLayer(bgTex,

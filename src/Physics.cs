@@ -49,7 +49,7 @@ public sealed class Physics : Game
             NetworkScoreComponent.IsInputLocked = true;
         }
 
-        Physics.World = new World(new Vector2(0, 0));
+        Physics.World = new World(Vector2.Zero);
 
         // Added last so that, at equal UpdateOrder, it updates and draws after gamer services and
         // NetworkScoreComponent.

@@ -124,13 +124,13 @@ sealed partial class Shard
         AABB area = new AABB(ref lower, ref upper);
         Physics.World.QueryAABB(state.ReportFixture, ref area);
 
-        ParticleSystem particles = SceneManager.ParticleEffectManager.GetParticleSystem(3);
+        ParticleSystem particles = SceneManager.ParticleEffectManager.GetParticleSystem((int)ParticleEffectNames.Explosion);
         for (int index = 0; index < 70; index++)
         {
             particles.AddParticle(new Vector3(Body.Position * 16.0f, 0.0f), Vector3.Zero);
         }
 
-        particles = SceneManager.ParticleEffectManager.GetParticleSystem(4);
+        particles = SceneManager.ParticleEffectManager.GetParticleSystem((int)ParticleEffectNames.ExplosionSmoke);
         for (int index = 0; index < 20; index++)
         {
             particles.AddParticle(new Vector3(Body.Position * 16.0f, 0.0f), Vector3.Zero);

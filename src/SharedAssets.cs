@@ -139,7 +139,7 @@ internal sealed class SharedAssets
                 request.tint=_particles[i].Tint;
                 request.position =_particles[i].Position;
                 request.rotation = _particles[i].Rotation;
-                DrawingManager.DrawOnLayer(request, 5, (DrawingBlendingType)2);
+                DrawingManager.DrawOnLayer(request, 5, DrawingBlendingType.NonPremultiplied);
                 // Reset to 0.2 after drawing, so only the tail set above is dimmer on the next
                 // frame.
                 _particles[i].Tint = Color.White * 0.2f;

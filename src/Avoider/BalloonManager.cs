@@ -145,8 +145,8 @@ namespace Avoider
             BalloonOutlineDrawReq.rotation = 0;
             BalloonOutlineDrawReq.tint = Color.White * 0.2f;
 
-            EmitHelium = new PersonalParticleEmittor(60, SceneManager.ParticleEffectManager.GetParticleSystem(2), BalloonBody.Position * 16, Vector2.Zero, false);
-            EmitHelium2 = new PersonalParticleEmittor(60, SceneManager.ParticleEffectManager.GetParticleSystem(2), BalloonBody.Position * 16, Vector2.Zero, false);
+            EmitHelium = new PersonalParticleEmittor(60, SceneManager.ParticleEffectManager.GetParticleSystem((int)ParticleEffectNames.ShipSmoke), BalloonBody.Position * 16, Vector2.Zero, false);
+            EmitHelium2 = new PersonalParticleEmittor(60, SceneManager.ParticleEffectManager.GetParticleSystem((int)ParticleEffectNames.ShipSmoke), BalloonBody.Position * 16, Vector2.Zero, false);
 
             Reset(Position, Target, IsEnemy);
         }
@@ -246,7 +246,7 @@ namespace Avoider
                 float Alpha = (float)Math.Atan2(Throw.Y - (BalloonBody.Position.Y * 16), Throw.X - (BalloonBody.Position.X * 16));
                 // Subtracts a quarter turn so the body's local +Y axis, which the thrust below
                 // pushes along, points at the target.
-                Alpha -= (float)(Math.PI / 2.0);
+                Alpha -= MathHelper.PiOver2;
                 BalloonBody.FixedRotation = true;
                 BalloonBody.Rotation = Alpha;
 

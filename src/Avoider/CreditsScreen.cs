@@ -145,7 +145,7 @@ namespace Avoider
 
                 // Empty entries only take up a line of spacing and are never drawn.
                 if(s != string.Empty)
-                    DrawingManager.DrawOnHudLayer(GetScreenManager().GetPrimaryFont(), _Credits[i], CreditPosition, new Color(1.0f, 1.0f, 1.0f) * Alpha * GetTransitionAlpha(), 0.0f, Vector2.Zero, Scale, SpriteEffects.None, 0.0f, 1);
+                    DrawingManager.DrawOnHudLayer(GetScreenManager().GetPrimaryFont(), _Credits[i], CreditPosition, Color.White * Alpha * GetTransitionAlpha(), 0.0f, Vector2.Zero, Scale, SpriteEffects.None, 0.0f, 1);
 
                 CreditPosition.Y += 40.0f * NetworkScoreComponent.ScaleX;
             }

@@ -203,11 +203,11 @@ namespace Avoider
             }, ref _Area);
 
             //explosion simulation effects...
-            ParticleSystem Particles = SceneManager.ParticleEffectManager.GetParticleSystem(3);
+            ParticleSystem Particles = SceneManager.ParticleEffectManager.GetParticleSystem((int)ParticleEffectNames.Explosion);
             for (int i = 0; i < 70; i++)
                 Particles.AddParticle(new Vector3(Position * 16, 0), Vector3.Zero);
 
-            Particles = SceneManager.ParticleEffectManager.GetParticleSystem(4);
+            Particles = SceneManager.ParticleEffectManager.GetParticleSystem((int)ParticleEffectNames.ExplosionSmoke);
             for (int i = 0; i < 20; i++)
                 Particles.AddParticle(new Vector3(Position * 16, 0), Vector3.Zero);
 
