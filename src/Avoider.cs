@@ -81,8 +81,8 @@ internal sealed class CollisionBurst
         glowRequest.isPivotRelative = true;
         glowRequest.tint = Color.White;
         glowRequest.scaleRatio = new Vector2(1f);
-        glowRequest.sourceRectangle = new Rectangle?(NetworkScoreComponent.DefaultMaterial.GetTileByName
-			(StringTable.Get(-1914061291)).SourceRectangle);
+        glowRequest.sourceRectangle = NetworkScoreComponent.DefaultMaterial.GetTileByName
+			(StringTable.Get(-1914061291)).SourceRectangle;
         Spawn(position);
     }
     public void Spawn(Vector2 position)
@@ -192,9 +192,9 @@ internal sealed class CollisionBurst
     }
     public void Draw(float elapsed)
     {
-        mainRequest.sourceRectangle = new Rectangle?(NetworkScoreComponent.DefaultMaterial.Tiles[tileIndex].SourceRectangle);
+        mainRequest.sourceRectangle = NetworkScoreComponent.DefaultMaterial.Tiles[tileIndex].SourceRectangle;
         Vector2 screenPosition = body.Position * 16f;
-        if (!GameplayScreen.SceneCamera.OnScreen(screenPosition, ((float)mainRequest.sourceRectangle.Value.Width * 0.5f)))
+        if (!GameplayScreen.SceneCamera.OnScreen(screenPosition, (mainRequest.sourceRectangle.Value.Width * 0.5f)))
         {
             return;
         }
@@ -472,7 +472,7 @@ internal sealed class IntroScreen : GameScreen
     {
         // A quartic ease makes the drop start slowly and end fast. At slideProgress 0.5, eased is
         // 0.0625, so the logo is still 1125 * ScaleX above its rest height of 418 * ScaleX.
-        float eased = (float)((double)Math.Pow((double)this.slideProgress, 4.0));
+        float eased = (float)Math.Pow(this.slideProgress, 4.0);
         float shake = 0f;
         // For the first 0.1 s of the shake (shakeTime above 0.3), the offset is a strong 10 to 16.
         // After that it is a smaller -2 to 4, scaled by ScaleX.
@@ -521,8 +521,8 @@ internal sealed class IntroScreen : GameScreen
 			(
 				0f, 
 				(int)shake + 
-				(float)GetScreenManager().GetGraphicsDevice().Viewport.Height - 
-				(float)backdropTexture.Height * NetworkScoreComponent.ScaleFactor
+				GetScreenManager().GetGraphicsDevice().Viewport.Height - 
+				backdropTexture.Height * NetworkScoreComponent.ScaleFactor
 			), 
 			default(Rectangle?), 
 			Color.White * 
@@ -753,8 +753,8 @@ internal sealed class TitleScreen : GameScreen
             0f,
             new Vector2
 			(
-				(int)((float)0.5f * (titleTexture.Width)),
-				(int)((float)0.5f * (titleTexture.Height))
+				(int)(0.5f * (titleTexture.Width)),
+				(int)(0.5f * (titleTexture.Height))
 			),
             NetworkScoreComponent.ScaleFactor,
             SpriteEffects.None,

@@ -642,7 +642,7 @@ public sealed class FeatureFlags : DrawableGameComponent
     {
         Viewport viewport = GetGraphicsDevice().Viewport;
 
-        DrawingManager.DrawFilledRectangle(layer, Vector2.Zero, new Vector2((float)viewport.Width, (float)viewport.Height), Color.Black * alpha, true, DrawingBlendingType.NonPremultiplied);
+        DrawingManager.DrawFilledRectangle(layer, Vector2.Zero, new Vector2(viewport.Width, viewport.Height), Color.Black * alpha, true, DrawingBlendingType.NonPremultiplied);
     }
 
 

@@ -562,7 +562,7 @@ internal sealed class GameplayScreen : GameScreen
                 {
                     // The level name is the text after the last separator in the path. If there is
                     // no separator, LastIndexOf returns -1 and the whole path is used.
-                    NetworkScoreComponent.Instance.AddRecord(NetworkScoreComponent.ActivePlayerIndex, (long)(int)(NetworkScoreComponent.GetTarget() * mapMultiplier), _levelGroupLocation.Substring(_levelGroupLocation.LastIndexOf(StringTable.Get(-1914063224)) + 1, _levelGroupLocation.Length - (_levelGroupLocation.LastIndexOf(StringTable.Get(-1914063224)) + 1)), 1, NetworkScoreComponent.GetScore(), NetworkScoreComponent.Offset);
+                    NetworkScoreComponent.Instance.AddRecord(NetworkScoreComponent.ActivePlayerIndex, (int)(NetworkScoreComponent.GetTarget() * mapMultiplier), _levelGroupLocation.Substring(_levelGroupLocation.LastIndexOf(StringTable.Get(-1914063224)) + 1, _levelGroupLocation.Length - (_levelGroupLocation.LastIndexOf(StringTable.Get(-1914063224)) + 1)), 1, NetworkScoreComponent.GetScore(), NetworkScoreComponent.Offset);
                     _seekers.Clear();
                     _bubbles.Clear();
                     _screenBlack = false;

@@ -80,7 +80,7 @@ sealed class LoadingScreen : GameScreen
     {
         // Squaring the transition position makes the content slide up by as much as 20 pixels,
         // easing in as the transition moves.
-        float wd = (float)Math.Pow((double)(GetTransitionPosition()), 2);
+        float wd = (float)Math.Pow(GetTransitionPosition(), 2);
         float offset = -wd * 20f;
 
         DrawingManager.DrawOnHudLayer(

@@ -200,8 +200,8 @@ public sealed class MessageBoxScreen : GameScreen
     private void LoadInThread()
     {
         bgTex = GetScreenManager().GetContent().Load<Texture2D>(@"Menu\GayBg");
-        bgSize = new Vector2((float)DrawingManager.Cameras[4].ViewPortSize.X,
-                             (float)DrawingManager.Cameras[4].ViewPortSize.Y);
+        bgSize = new Vector2(DrawingManager.Cameras[4].ViewPortSize.X,
+                             DrawingManager.Cameras[4].ViewPortSize.Y);
 
         textSizeA = GetScreenManager().GetPrimaryFont().MeasureString(textA) * upperMessageSizeFactor;
         textSizeB = GetScreenManager().GetPrimaryFont().MeasureString(textB) * lowerMessageSizeFactor;

@@ -1437,7 +1437,7 @@ public sealed class NetworkScoreComponent : GameComponent
                             // pass.
                             packetWriter.Write((byte) 0);
 
-                            ((LocalNetworkGamer) localSession.LocalGamers[0]).SendData(packetWriter,
+                            localSession.LocalGamers[0].SendData(packetWriter,
                                 SendDataOptions.ReliableInOrder, pair.Key);
 
                             lastSharingGamer = pair.Key;
@@ -1452,7 +1452,7 @@ public sealed class NetworkScoreComponent : GameComponent
 
                                 if (success)
                                 {
-                                    ((LocalNetworkGamer) localSession.LocalGamers[0]).SendData(packetWriter,
+                                    localSession.LocalGamers[0].SendData(packetWriter,
                                         SendDataOptions.Reliable, pair.Key);
                                 }
                                 else

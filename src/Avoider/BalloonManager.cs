@@ -191,7 +191,7 @@ namespace Avoider
 
             // Converts the pixel position to physics units; a spawn at (320, 160) puts the body at
             // (20, 10).
-            Vector2 BPosition = new Vector2((float)Position.X / 16.0f, (float)Position.Y / 16.0f);
+            Vector2 BPosition = new Vector2(Position.X / 16.0f, Position.Y / 16.0f);
 
             BalloonBody.Position = BPosition;
             BalloonBody.Rotation = 0.0f;

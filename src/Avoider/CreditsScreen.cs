@@ -155,7 +155,7 @@ namespace Avoider
             string LocationOn = "LOCATED ON STEAM";
             // The caption sits 10 pixels right of the logo, which is drawn at half its texture
             // width.
-            AvoiderLogoPosition.X += ((float)GetScreenManager().LogoTexture.Width * 0.5f) + 10;
+            AvoiderLogoPosition.X += (GetScreenManager().LogoTexture.Width * 0.5f) + 10;
             DrawingManager.DrawOnHudLayer(GetScreenManager().GetPrimaryFont(), LocationOn, AvoiderLogoPosition, new Color(150,189,39) * GetTransitionAlpha(), 0.0f, Vector2.Zero, 0.7f, SpriteEffects.None, 0.0f, 1);
         }
     }
