@@ -90,8 +90,7 @@ internal sealed class CollisionBurst
         IsActive = true;
         appearFade = 1f;
         collected = false;
-        Vector2 start = position;
-        body.Position = start;
+        body.Position = position;
         body.Rotation = 0f;
         // Kept disabled until Update sees appearFade reach 0, so a Buggy already sitting on the
         // spawn point is not healed during the fade.
@@ -239,31 +238,21 @@ internal sealed class CollisionBurstPool : List<CollisionBurst>
     }
     public void Update(float elapsed)
     {
-        CollisionBurst burst;
-        using (List<CollisionBurst>.Enumerator enumerator = base.GetEnumerator())
+        foreach (CollisionBurst burst in this)
         {
-            while (enumerator.MoveNext())
+            if (burst.IsActive)
             {
-                burst = enumerator.Current;
-                if (burst.IsActive)
-                {
-                    burst.Update(elapsed);
-                }
+                burst.Update(elapsed);
             }
         }
     }
     public void Draw(float elapsed)
     {
-        CollisionBurst burst;
-        using (List<CollisionBurst>.Enumerator enumerator = base.GetEnumerator())
+        foreach (CollisionBurst burst in this)
         {
-            while (enumerator.MoveNext())
+            if (burst.IsActive)
             {
-                burst = enumerator.Current;
-                if (burst.IsActive)
-                {
-                    burst.Draw(elapsed);
-                }
+                burst.Draw(elapsed);
             }
         }
     }
@@ -842,7 +831,6 @@ internal sealed class TitleScreen : GameScreen
         // The main menu is inserted under the screens already present, and the background is added
         // on top, so the title can fade out over both.
         this.GetScreenManager().InsertScreen(new MainMenuScreen());
-        _ = NetworkScoreComponent.HasSettingsFile;
         exitRequested = true;
     }
     private void FinishLoading()
@@ -920,48 +908,33 @@ internal sealed partial class ParticleEmitterPool : List<TransitionSprite>
     }
     public void Emit(EmitterSettings settings)
     {
-        TransitionSprite sprite;
-        using (List<TransitionSprite>.Enumerator enumerator = base.GetEnumerator())
+        foreach (TransitionSprite sprite in this)
         {
-            while (enumerator.MoveNext())
+            if (!sprite.IsActive)
             {
-                sprite = enumerator.Current;
-                if (!sprite.IsActive)
-                {
-                    sprite.SetStage(settings);
-                    return;
-                }
+                sprite.SetStage(settings);
+                return;
             }
         }
         base.Add(new TransitionSprite(settings));
     }
     public void Update(float elapsed)
     {
-        TransitionSprite sprite;
-        using (List<TransitionSprite>.Enumerator enumerator = base.GetEnumerator())
+        foreach (TransitionSprite sprite in this)
         {
-            while (enumerator.MoveNext())
+            if (sprite.IsActive)
             {
-                sprite = enumerator.Current;
-                if (sprite.IsActive)
-                {
-                    sprite.Advance(elapsed);
-                }
+                sprite.Advance(elapsed);
             }
         }
     }
     public void Draw(float elapsed)
     {
-        TransitionSprite sprite;
-        using (List<TransitionSprite>.Enumerator enumerator = base.GetEnumerator())
+        foreach (TransitionSprite sprite in this)
         {
-            while (enumerator.MoveNext())
+            if (sprite.IsActive)
             {
-                sprite = enumerator.Current;
-                if (sprite.IsActive)
-                {
-                    sprite.Draw(elapsed);
-                }
+                sprite.Draw(elapsed);
             }
         }
     }

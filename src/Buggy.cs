@@ -295,7 +295,7 @@ sealed class Buggy
         Transform t;
         b.GetTransform(out t);
         Vector2 WorldDirection = t.R.Col2;
-        WorldDirection = Microsoft.Xna.Framework.Vector2.Multiply(WorldDirection, Vector2.Dot(CurrentVelocity, WorldDirection));
+        WorldDirection = Vector2.Multiply(WorldDirection, Vector2.Dot(CurrentVelocity, WorldDirection));
 
         b.LinearVelocity = WorldDirection;
     }

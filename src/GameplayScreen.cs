@@ -604,16 +604,11 @@ internal sealed class GameplayScreen : GameScreen
 
     private void CheckMusic()
     {
-        ThreadStart ts = null;
         // isPlayingSong is set by the worker thread itself, so two checks that come close together
         // could both start a thread before the flag is set.
         if (MediaPlayer.State != MediaState.Playing && !isPlayingSong)
         {
-            if (ts == null)
-            {
-                ts = new ThreadStart(PlaySong);
-            }
-            new Thread(ts).Start();
+            new Thread(new ThreadStart(PlaySong)).Start();
         }
     }
 
