@@ -44,7 +44,7 @@ internal sealed class BackgroundScreen : GameScreen
         base.UnloadContent();
     }
 
-    public override void Update(float dt, bool hasFocus, bool isScreenCovered)
+    public override void Update(float dt, bool otherScreenHasFocus, bool isScreenCovered)
     {
         // Fades out at 1 opacity per second and stops updating entirely once it reaches 0,
         // including the base transition.
@@ -67,7 +67,7 @@ internal sealed class BackgroundScreen : GameScreen
             mover.Update(dt);
         }
 
-        base.Update(dt, hasFocus, isScreenCovered);
+        base.Update(dt, otherScreenHasFocus, isScreenCovered);
     }
 
     public override void Draw(float dt)

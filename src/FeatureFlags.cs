@@ -344,7 +344,7 @@ public sealed class FeatureFlags : DrawableGameComponent
             }
 
 
-            if (screen.GetScreenType() == ScreenState.TransitionOn || screen.GetScreenType() == ScreenState.Active)
+            if (screen.GetScreenState() == ScreenState.TransitionOn || screen.GetScreenState() == ScreenState.Active)
             {
 
 
@@ -416,7 +416,7 @@ public sealed class FeatureFlags : DrawableGameComponent
         // draw their loading state instead.
         foreach (GameScreen screen in _screensTemp)
         {
-            if (screen.GetScreenType() != ScreenState.Hidden)
+            if (screen.GetScreenState() != ScreenState.Hidden)
             {
                 if (screen.IsContentLoaded)
                 {
@@ -433,7 +433,7 @@ public sealed class FeatureFlags : DrawableGameComponent
         // is rendered.
         foreach (GameScreen screen in _screensTemp)
         {
-            if (screen.GetScreenType() != ScreenState.Hidden && screen.IsContentLoaded)
+            if (screen.GetScreenState() != ScreenState.Hidden && screen.IsContentLoaded)
             {
                 screen.PreRender(time);
             }

@@ -10,7 +10,7 @@ public abstract partial class GameScreen
     private ScreenState mScreenState;
     private bool mIsFirstUpdate;
     private bool mIsExiting;
-    private bool mHasFocus;
+    private bool mOtherScreenHasFocus;
     private FeatureFlags mFeatureFlags;
     private float mPauseAlpha;
     private TimeSpan mTransitionOnTime = TimeSpan.Zero;
@@ -32,9 +32,9 @@ public abstract partial class GameScreen
         IsContentLoaded = false;
     }
 
-    public virtual void Update(float elapsedTime, bool hasFocus, bool isScreenCovered)
+    public virtual void Update(float elapsedTime, bool otherScreenHasFocus, bool isScreenCovered)
     {
-        mHasFocus = hasFocus;
+        mOtherScreenHasFocus = otherScreenHasFocus;
 
         // Nothing moves before content is loaded, though focus is still recorded.
         if (!IsContentLoaded)

@@ -12,7 +12,7 @@ public abstract partial class GameScreen
         mFeatureFlags = screenManager;
     }
 
-    public ScreenState GetScreenType()
+    public ScreenState GetScreenState()
     {
         return mScreenState;
     }
@@ -72,7 +72,7 @@ public abstract partial class GameScreen
     /// </summary>
     public bool IsActive()
     {
-        return !mHasFocus && (mScreenState == ScreenState.TransitionOn || mScreenState == ScreenState.Active);
+        return !mOtherScreenHasFocus && (mScreenState == ScreenState.TransitionOn || mScreenState == ScreenState.Active);
     }
 
     /// <summary>

@@ -70,9 +70,9 @@ internal sealed partial class HighScoreScreen : GameScreen
         }
     }
 
-    public override void Update(float dt, bool hasFocus, bool isScreenCovered)
+    public override void Update(float dt, bool otherScreenHasFocus, bool isScreenCovered)
     {
-        base.Update(dt, hasFocus, isScreenCovered);
+        base.Update(dt, otherScreenHasFocus, isScreenCovered);
     }
 
     public override void Draw(float dt)

@@ -23,8 +23,8 @@ sealed class LevelSelectScreen : GameScreen
     private List<Texture2D> mPicturesToLevels;
     private List<float> mLevelIndices;
 
-    private Texture2D mSelectionBackground;
     private Texture2D mPanelBackground;
+    private Texture2D mSelectedPanelBackground;
     private Texture2D mWrongPanelBackground;
 
     public LevelSelectScreen()
@@ -56,8 +56,8 @@ sealed class LevelSelectScreen : GameScreen
         if (mLevelIndices != null) mLevelIndices.Clear();
         mLevelIndices = null;
 
-        mSelectionBackground = null;
         mPanelBackground = null;
+        mSelectedPanelBackground = null;
         mWrongPanelBackground = null;
 
         base.UnloadContent();
@@ -118,12 +118,12 @@ sealed class LevelSelectScreen : GameScreen
                 // The selected world uses the other border texture. Both textures are centred
                 // using the unselected texture's size, which assumes the two are the same size.
                 DrawingManager.DrawOnHudLayer(
-                    mPanelBackground,
+                    mSelectedPanelBackground,
                     cMid + offset,
                     null,
                     Color.White * alpha,
                     0.0f,
-                    new Vector2(mSelectionBackground.Width * 0.5f, mSelectionBackground.Height * 0.5f),
+                    new Vector2(mPanelBackground.Width * 0.5f, mPanelBackground.Height * 0.5f),
                     1.1f,
                     SpriteEffects.None,
                     0.0f,
@@ -132,12 +132,12 @@ sealed class LevelSelectScreen : GameScreen
             else
             {
                 DrawingManager.DrawOnHudLayer(
-                    mSelectionBackground,
+                    mPanelBackground,
                     cMid + offset,
                     null,
                     Color.White * alpha,
                     0.0f,
-                    new Vector2(mSelectionBackground.Width * 0.5f, mSelectionBackground.Height * 0.5f),
+                    new Vector2(mPanelBackground.Width * 0.5f, mPanelBackground.Height * 0.5f),
                     1.1f,
                     SpriteEffects.None,
                     0.0f,
@@ -241,8 +241,8 @@ sealed class LevelSelectScreen : GameScreen
         mPicturesToLevels.Add(GetScreenManager().GetContent().Load<Texture2D>("Worlds/World2"));
         mLevelIndices.Add(3);
 
-        mSelectionBackground = GetScreenManager().GetContent().Load<Texture2D>("UI/World_border2_ia_inv");
-        mPanelBackground = GetScreenManager().GetContent().Load<Texture2D>("UI/World_border2_ia");
+        mPanelBackground = GetScreenManager().GetContent().Load<Texture2D>("UI/World_border2_ia_inv");
+        mSelectedPanelBackground = GetScreenManager().GetContent().Load<Texture2D>("UI/World_border2_ia");
         mWrongPanelBackground = GetScreenManager().GetContent().Load<Texture2D>("UI/world_wrongpanel_ia");
 
         base.LoadContent();

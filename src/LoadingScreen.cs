@@ -80,8 +80,8 @@ sealed class LoadingScreen : GameScreen
     {
         // Squaring the transition position makes the content slide up by as much as 20 pixels,
         // easing in as the transition moves.
-        float wd = (float)Math.Pow(GetTransitionPosition(), 2);
-        float offset = -wd * 20f;
+        float transitionOffset = (float)Math.Pow(GetTransitionPosition(), 2);
+        float offset = -transitionOffset * 20f;
 
         DrawingManager.DrawOnHudLayer(
         ourTitle,
@@ -138,7 +138,7 @@ sealed class LoadingScreen : GameScreen
 
     #region Async Methods
 
-    void loadUI()
+    void finishLoading()
     {
         // The base content loads only after all textures are loaded, and on the loader thread.
         base.LoadContent();
@@ -156,7 +156,7 @@ sealed class LoadingScreen : GameScreen
         backgrounds[6] = GetScreenManager().GetContent().Load<Texture2D>("Background_BlueWhite");
         ourTitle = GetScreenManager().GetContent().Load<Texture2D>("_FinalTitle");
 
-        loadUI();
+        finishLoading();
     }
     #endregion
 }

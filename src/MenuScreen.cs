@@ -14,7 +14,7 @@ public abstract class MenuScreen : GameScreen
     /// The index stays within the entry list, except that with an empty list Down moves it to -1.
     /// </summary>
     protected int selectedIndex;
-    protected bool isExiting;
+    protected bool darkensBackground;
 
     protected abstract void OnCancel();
 
@@ -29,7 +29,7 @@ public abstract class MenuScreen : GameScreen
         // A player index of -1 means input is read from any pad, and this constructor never sets
         // that value.
         controllingPlayer = (int)NetworkScoreComponent.ActivePlayerIndex;
-        isExiting = false;
+        darkensBackground = false;
     }
 
     protected IList<MenuEntry> GetEntries()
@@ -179,7 +179,7 @@ public abstract class MenuScreen : GameScreen
         // apart.
         Vector2 position = new Vector2(NetworkScoreComponent.BackBufferSize.X * 0.5f, 200f);
 
-        if (isExiting)
+        if (darkensBackground)
         {
             // The screen is darkened by up to 60 percent as the transition position falls to zero.
             GetScreenManager().DrawFadeOverlay((1.0f - GetTransitionPosition()) * 0.6f, 2);
@@ -188,7 +188,7 @@ public abstract class MenuScreen : GameScreen
         // Slide the entries into place while the screen transitions.
         float transitionOffset = (float)Math.Pow(GetTransitionPosition(), 2);
         float distanceScale = 0.6f;
-        ScreenState state = GetScreenType();
+        ScreenState state = GetScreenState();
 
         if ((state == ScreenState.TransitionOn || state == ScreenState.TransitionOff) && IsExiting())
         {

@@ -48,7 +48,7 @@ sealed class PauseMenuScreen : MenuScreen
 
     public PauseMenuScreen()
     {
-        isExiting = true;
+        darkensBackground = true;
         SetIsPopup(true);
 
         // A value of -1 means no controlling player, which hides the exit-battle entry.
@@ -57,7 +57,7 @@ sealed class PauseMenuScreen : MenuScreen
 
     public PauseMenuScreen(PlayerIndex pl)
     {
-        isExiting = true;
+        darkensBackground = true;
         SetIsPopup(true);
 
         controllingPlayer = (int)pl;

@@ -23,7 +23,7 @@ public sealed class ScreenTransitionTests
 
         screen.Update(0.016f, false, false);
 
-        Assert.Equal(ScreenState.Active, screen.GetScreenType());
+        Assert.Equal(ScreenState.Active, screen.GetScreenState());
         Assert.Equal(1.0f, screen.GetTransitionAlpha());
     }
 
@@ -33,12 +33,12 @@ public sealed class ScreenTransitionTests
         PlainScreen screen = Loaded(0.5, 0);
 
         screen.Update(0.25f, false, false);
-        Assert.Equal(ScreenState.TransitionOn, screen.GetScreenType());
+        Assert.Equal(ScreenState.TransitionOn, screen.GetScreenState());
         Assert.Equal(0.5f, screen.GetTransitionPosition(), 3);
         Assert.False(screen.IsCovered());
 
         screen.Update(0.3f, false, false);
-        Assert.Equal(ScreenState.Active, screen.GetScreenType());
+        Assert.Equal(ScreenState.Active, screen.GetScreenState());
         Assert.Equal(0.0f, screen.GetTransitionPosition());
     }
 
@@ -49,14 +49,14 @@ public sealed class ScreenTransitionTests
         screen.Update(0.6f, false, false);
 
         screen.Update(0.25f, false, true);
-        Assert.Equal(ScreenState.TransitionOff, screen.GetScreenType());
+        Assert.Equal(ScreenState.TransitionOff, screen.GetScreenState());
         Assert.True(screen.IsCovered());
         screen.Update(0.3f, false, true);
-        Assert.Equal(ScreenState.Hidden, screen.GetScreenType());
+        Assert.Equal(ScreenState.Hidden, screen.GetScreenState());
         Assert.Equal(1.0f, screen.GetTransitionPosition());
 
         screen.Update(0.1f, false, false);
-        Assert.Equal(ScreenState.TransitionOn, screen.GetScreenType());
+        Assert.Equal(ScreenState.TransitionOn, screen.GetScreenState());
         Assert.False(screen.IsCovered());
     }
 
@@ -77,7 +77,7 @@ public sealed class ScreenTransitionTests
 
             fading.Update(0.25f, false, false);
             Assert.Contains(fading, driver.Screens.GetScreens());
-            Assert.Equal(ScreenState.TransitionOff, fading.GetScreenType());
+            Assert.Equal(ScreenState.TransitionOff, fading.GetScreenState());
 
             fading.Update(0.3f, false, false);
             Assert.DoesNotContain(fading, driver.Screens.GetScreens());
