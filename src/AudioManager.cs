@@ -1,6 +1,6 @@
 #region File Description
 //-----------------------------------------------------------------------------
-// Audio3DEngine.cs
+// AudioManager.cs
 //
 //-----------------------------------------------------------------------------
 #endregion
@@ -42,7 +42,7 @@ public sealed class AudioManager : GameComponent
     private AudioManager(Game game, string engineName)
         : base(game)
     {
-        // Without audio hardware the engine stays null; callers such as GetCue2 and PlayCue2 check
+        // Without audio hardware the engine stays null; callers such as GetCue and PlayCue check
         // for that.
         try
         {
@@ -143,7 +143,7 @@ public sealed class AudioManager : GameComponent
         }
     }
 
-    public static Cue GetCue2(SoundCategory bank, string name)
+    public static Cue GetCue(SoundCategory bank, string name)
     {
         // The dictionary indexer throws for a category not yet loaded, so LoadBank must come
         // first.
@@ -160,7 +160,7 @@ public sealed class AudioManager : GameComponent
     /// </summary>
     /// <param name="bank">the bank the sound is in</param>
     /// <param name="name">the name of the sound</param>
-    public static void PlayCue2(SoundCategory bank, string name)
+    public static void PlayCue(SoundCategory bank, string name)
     {
         if (s_Instance != null && s_Instance.mEngine != null &&
             s_Instance.mSoundBanks[(int)bank] != null && s_Instance.mWaveBanks[(int)bank] != null)

@@ -133,7 +133,7 @@ internal sealed class CollisionBurst
 					}
 				}
 
-                AudioManager.PlayCue2(SoundCategory.SFX, StringTable.Get(-1914061251));
+                AudioManager.PlayCue(SoundCategory.SFX, StringTable.Get(-1914061251));
                 // Only marks the pickup here. The next Update deactivates it, outside the physics
                 // callback.
                 collected = true;
@@ -380,8 +380,8 @@ internal sealed class IntroScreen : GameScreen
                         slideProgress = 1f;
                         impactPlayed = true;
 
-                        AudioManager.PlayCue2(SoundCategory.SFX, StringTable.Get(-1914061273));
-                        AudioManager.PlayCue2(SoundCategory.SFX, StringTable.Get(-1914063866));
+                        AudioManager.PlayCue(SoundCategory.SFX, StringTable.Get(-1914061273));
+                        AudioManager.PlayCue(SoundCategory.SFX, StringTable.Get(-1914063866));
                     }
                 }
                 // Smoke spawns once, just before landing. Left and right puffs sit at the logo's

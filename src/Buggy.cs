@@ -326,7 +326,7 @@ sealed class Buggy
 
         // The cue plays only on the first Step after a reset, because the timer still holds
         // exactly 2.
-        if(hardBoostTimer == 2f) AudioManager.PlayCue2(SoundCategory.SFX, "openui");
+        if(hardBoostTimer == 2f) AudioManager.PlayCue(SoundCategory.SFX, "openui");
         if (hardBoostTimer > 0f)
         {
             // Clamping to zero makes the equality test below fire exactly once, giving one
@@ -476,7 +476,7 @@ sealed class Buggy
             if (boostCharge == 1f && gamePad.IsButtonDown(Buttons.X))
             {
                 hardBoostEffect = true;
-                AudioManager.PlayCue2(SoundCategory.SFX, "openui");
+                AudioManager.PlayCue(SoundCategory.SFX, "openui");
             }
 
             boostCooldown -= elapsedSeconds;

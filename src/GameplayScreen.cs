@@ -275,7 +275,7 @@ internal sealed class GameplayScreen : GameScreen
         {
             if (Player.GetSpeedMph() > 20)
             {
-                AudioManager.PlayCue2(SoundCategory.SFX, StringTable.Get(-1914063202));
+                AudioManager.PlayCue(SoundCategory.SFX, StringTable.Get(-1914063202));
             }
         }
 

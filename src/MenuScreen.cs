@@ -83,7 +83,7 @@ public abstract class MenuScreen : GameScreen
                 selectedIndex--;
                 if (selectedIndex < 0)
                     selectedIndex++;
-                AudioManager.PlayCue2(SoundCategory.SFX, StringTable.Get(-1914063789));
+                AudioManager.PlayCue(SoundCategory.SFX, StringTable.Get(-1914063789));
             }
 
             if (input.DownPressed(player))
@@ -92,7 +92,7 @@ public abstract class MenuScreen : GameScreen
                 // Stepping past the last entry is undone, so the selection stops at the bottom.
                 if (selectedIndex >= menuEntries.Count)
                     selectedIndex--;
-                AudioManager.PlayCue2(SoundCategory.SFX, StringTable.Get(-1914063789));
+                AudioManager.PlayCue(SoundCategory.SFX, StringTable.Get(-1914063789));
             }
 
             // Only accept choices while the screen is not moving.
@@ -100,14 +100,14 @@ public abstract class MenuScreen : GameScreen
             {
                 if (input.ConfirmPressed(player))
                 {
-                    AudioManager.PlayCue2(SoundCategory.SFX, StringTable.Get(-1914063745));
+                    AudioManager.PlayCue(SoundCategory.SFX, StringTable.Get(-1914063745));
                     OnSelectEntry(selectedIndex, player);
                     return;
                 }
 
                 if (input.BackPressed(player))
                 {
-                    AudioManager.PlayCue2(SoundCategory.SFX, StringTable.Get(-1914063763));
+                    AudioManager.PlayCue(SoundCategory.SFX, StringTable.Get(-1914063763));
                     OnCancel();
                     return;
                 }

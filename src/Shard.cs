@@ -136,7 +136,7 @@ sealed partial class Shard
             particles.AddParticle(new Vector3(Body.Position * 16.0f, 0.0f), Vector3.Zero);
         }
 
-        AudioManager.PlayCue2(SoundCategory.SFX, StringTable.Get(-1914063866));
+        AudioManager.PlayCue(SoundCategory.SFX, StringTable.Get(-1914063866));
     }
 
     public void Update(float seconds)
@@ -156,7 +156,7 @@ sealed partial class Shard
             if (LastTickTime == 0.0f || LastTickTime - DyingTimer > 0.1f)
             {
                 LastTickTime = DyingTimer;
-                AudioManager.PlayCue2(SoundCategory.SFX, StringTable.Get(-1914063831));
+                AudioManager.PlayCue(SoundCategory.SFX, StringTable.Get(-1914063831));
             }
 
             DyingTimer -= seconds;

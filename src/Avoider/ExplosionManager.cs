@@ -211,7 +211,7 @@ namespace Avoider
             for (int i = 0; i < 20; i++)
                 Particles.AddParticle(new Vector3(Position * 16, 0), Vector3.Zero);
 
-            AudioManager.PlayCue2(SoundCategory.SFX, "snd_exp");
+            AudioManager.PlayCue(SoundCategory.SFX, "snd_exp");
         }
 
         //dies... 
