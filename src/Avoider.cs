@@ -853,7 +853,7 @@ internal sealed class TitleScreen : GameScreen
 /// </summary>
 internal struct SaveSlotFactory
 {
-    public static List<ScoreGroup> GetSaveSlots()
+    public static List<ScoreGroup> GetScoreGroups()
     {
         bool canGoOnline = false;
         if (!NetworkScoreComponent.IsTrialMode)
@@ -883,7 +883,7 @@ internal struct SaveSlotFactory
             // Every field is blank except PlayerName, which carries the message and differs for
             // trial mode.
             entry.SetGamertag(string.Empty);
-            entry.Region = string.Empty;
+            entry.Rank = string.Empty;
             entry.Badge = string.Empty;
             entry.SetScoreText(string.Empty);
             if (NetworkScoreComponent.IsTrialMode)

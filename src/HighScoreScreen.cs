@@ -95,9 +95,9 @@ internal sealed partial class HighScoreScreen : GameScreen
 
             Vector2 startPosition = new Vector2(100.0f + cardSeperation * i, 80 + offset);
 
-            // Groups without a lose replay get a panel icon before the title, and the title shifts
+            // Groups that are not local get a panel icon before the title, and the title shifts
             // right by the panel's scaled width plus 5.
-            if (!mLeaderBoardData[i].HasLoseReplay())
+            if (!mLeaderBoardData[i].IsLocal())
             {
                 DrawingManager.DrawOnHudLayer(mLeaderboardPanel, startPosition, null, Color.White * opacity, 0.0f, Vector2.Zero, NetworkScoreComponent.ScaleFactor, SpriteEffects.None, 0.0f, 1);
                 startPosition.X += mLeaderboardPanel.Width * NetworkScoreComponent.ScaleFactor + 5;
@@ -118,15 +118,15 @@ internal sealed partial class HighScoreScreen : GameScreen
                 {
                     ScoreEntry entry = mLeaderBoardData[i][j];
 
-                    // The rank number and details show only for entries with a display id.
-                    if (entry.GetDisplayId().Length > 0)
+                    // The rank number and details show only for entries with score text.
+                    if (entry.GetScoreText().Length > 0)
                     {
                         DrawingManager.DrawOnHudLayer(GetScreenManager().GetPrimaryFont(), (j + 1).ToString(), startPosition, color * opacity, 0.0f, Vector2.Zero, textScale, SpriteEffects.None, 0.0f, 1);
                     }
 
                     startPosition.X += 10;
 
-                    if (mLeaderBoardData[i].HasLoseReplay() && entry.Badge.Length > 0 && !NetworkScoreComponent.IsTrialMode)
+                    if (mLeaderBoardData[i].IsLocal() && entry.Badge.Length > 0 && !NetworkScoreComponent.IsTrialMode)
                     {
                         startPosition.X += 15;
                         color = Color.White;
@@ -147,8 +147,8 @@ internal sealed partial class HighScoreScreen : GameScreen
                     color = Color.White;
                     string name = entry.PlayerName;
                     // Names over 11 characters are cut to 11 plus an ellipsis, but only for
-                    // entries with a display id.
-                    if (name.Length > 11 && entry.GetDisplayId().Length > 0)
+                    // entries with score text.
+                    if (name.Length > 11 && entry.GetScoreText().Length > 0)
                     {
                         name = name.Substring(0, 11) + "...";
                     }
@@ -156,10 +156,10 @@ internal sealed partial class HighScoreScreen : GameScreen
                     DrawingManager.DrawOnHudLayer(GetScreenManager().GetPrimaryFont(), name, startPosition, color * opacity, 0.0f, Vector2.Zero, textScale, SpriteEffects.None, 0.0f, 1);
 
                     startPosition.X += 150;
-                    DrawingManager.DrawOnHudLayer(GetScreenManager().GetPrimaryFont(), entry.GetDisplayId(), startPosition, color * opacity, 0.0f, Vector2.Zero, textScale, SpriteEffects.None, 0.0f, 1);
+                    DrawingManager.DrawOnHudLayer(GetScreenManager().GetPrimaryFont(), entry.GetScoreText(), startPosition, color * opacity, 0.0f, Vector2.Zero, textScale, SpriteEffects.None, 0.0f, 1);
 
                     startPosition.X += 100;
-                    if (entry.GetDisplayId().Length > 0)
+                    if (entry.GetScoreText().Length > 0)
                     {
                         DrawingManager.DrawOnHudLayer(GetScreenManager().GetPrimaryFont(), entry.Details, startPosition, color * opacity, 0.0f, Vector2.Zero, textScale, SpriteEffects.None, 0.0f, 1);
                     }
@@ -172,10 +172,10 @@ internal sealed partial class HighScoreScreen : GameScreen
                 startPosition.Y += -15.0f;
 
                 // The first row gets no strip, and neither does the second card when its only
-                // entry has no display id.
+                // entry has no score text.
                 if (j > 0)
                 {
-                    if (i != 1 || mLeaderBoardData[i].Count != 1 || mLeaderBoardData[i][0].GetDisplayId().Length != 0)
+                    if (i != 1 || mLeaderBoardData[i].Count != 1 || mLeaderBoardData[i][0].GetScoreText().Length != 0)
                     {
                         DrawingManager.DrawOnHudLayer(mEntryBackground, startPosition - new Vector2(100 * i, 0), null, Color.White * GetTransitionAlpha() * 0.5f, 0.0f, Vector2.Zero, 1.0f, SpriteEffects.None, 0.0f, 1);
                     }

@@ -10,7 +10,7 @@ internal sealed partial class HighScoreScreen
     {
         mLeaderboardPanel = GetScreenManager().GetContent().Load<Texture2D>("leaderboardPanel");
         mEntryBackground = GetScreenManager().GetContent().Load<Texture2D>("entryBackground");
-        mLeaderBoardData = SaveSlotFactory.GetSaveSlots();
+        mLeaderBoardData = SaveSlotFactory.GetScoreGroups();
         base.LoadContent();
     }
 }

@@ -548,9 +548,8 @@ public sealed class NetworkScoreComponent : GameComponent
         ScoreEntry entry = new ScoreEntry();
         entry.PlayerName = gamertag;
         entry.Details = details;
-        // Kills stores the table index. The network receive path reads it back to choose the
-        // table.
-        entry.Kills = tableIndex;
+        // The network receive path reads TableIndex back to choose the table.
+        entry.TableIndex = tableIndex;
         entry.Stage = stage;
         entry.Lives = lives;
         entry.Duration = TimeSpan.FromSeconds(duration).Ticks;
@@ -652,9 +651,9 @@ public sealed class NetworkScoreComponent : GameComponent
             if (i < size)
             {
                 callerArray[i] = entries[tableIndex][i];
-                // Region is set on the shared entry object itself, so it changes the stored entry
+                // Rank is set on the shared entry object itself, so it changes the stored entry
                 // and not just a copy.
-                callerArray[i].Region = (i + 1).ToString();
+                callerArray[i].Rank = (i + 1).ToString();
             }
             else
             {
@@ -682,7 +681,7 @@ public sealed class NetworkScoreComponent : GameComponent
                 if (entries[tableIndex][i].IsVerified)
                 {
                     callerArray[index] = entries[tableIndex][i];
-                    callerArray[index].Region = (index + 1).ToString();
+                    callerArray[index].Rank = (index + 1).ToString();
 
                     if ((i < 200) && entries[tableIndex][i].IsLocal)
                     {
@@ -735,7 +734,7 @@ public sealed class NetworkScoreComponent : GameComponent
             {
                 if (entries[tableIndex][i].IsVerified)
                 {
-                    entries[tableIndex][i].Region = (index + 1).ToString();
+                    entries[tableIndex][i].Rank = (index + 1).ToString();
 
                     if ((i < 200) && entries[tableIndex][i].IsLocal)
                     {
@@ -1400,20 +1399,20 @@ public sealed class NetworkScoreComponent : GameComponent
                         {
                             ScoreEntry entry = new ScoreEntry();
 
-                            // Kills is used as the table index, so values outside the table array
-                            // are rejected before the map is indexed.
+                            // TableIndex values outside the table array are rejected before the map is
+                            // indexed.
                             if (entry.ReadBinaryHighscoreEntry(packetReader) &&
-                                entry.Kills >= 0 && entry.Kills < globalScoreMap.Length)
+                                entry.TableIndex >= 0 && entry.TableIndex < globalScoreMap.Length)
                             {
                                 remoteEntriesReceived = true;
 
-                                if (!globalScoreMap[entry.Kills].ContainsKey(entry.PlayerName))
+                                if (!globalScoreMap[entry.TableIndex].ContainsKey(entry.PlayerName))
                                 {
-                                    globalScoreMap[entry.Kills].Add(entry.PlayerName,
+                                    globalScoreMap[entry.TableIndex].Add(entry.PlayerName,
                                         new List<ScoreEntry>());
                                 }
 
-                                globalScoreMap[entry.Kills][entry.PlayerName].Add(entry);
+                                globalScoreMap[entry.TableIndex][entry.PlayerName].Add(entry);
                             }
                         }
                     }

@@ -11,15 +11,15 @@ public sealed class ScoreEntry : IComparable<ScoreEntry>
     public int Stage;
     public int Lives;
     public long Duration;
-    public int Kills;
-    public string Region;
+    public int TableIndex;
+    public string Rank;
     public string Badge;
     public bool IsVerified;
     public bool IsLocal;
-    private string mGameData;
+    private string mScoreText;
     private string mReplayData;
     private string mReplayRaceData;
-    private string mClanName;
+    private string mGamertag;
 
     /// <summary>
     /// Sorts by score descending, then by player name descending, then by newer timestamp first. A
@@ -68,20 +68,20 @@ public sealed class ScoreEntry : IComparable<ScoreEntry>
 
     public void SetGamertag(string gamertag)
     {
-        mClanName = gamertag;
+        mGamertag = gamertag;
     }
 
     public void SetScoreText(string scoreText)
     {
-        mGameData = scoreText;
+        mScoreText = scoreText;
     }
 
     /// <summary>
     /// The score as shown on the boards; an entry given no score text shows its score.
     /// </summary>
-    public string GetDisplayId()
+    public string GetScoreText()
     {
-        return mGameData ?? Score.ToString(CultureInfo.InvariantCulture);
+        return mScoreText ?? Score.ToString(CultureInfo.InvariantCulture);
     }
 
     /// <summary>
@@ -96,7 +96,7 @@ public sealed class ScoreEntry : IComparable<ScoreEntry>
 
         return string.Join("\t", Timestamp.Ticks.ToString(CultureInfo.InvariantCulture), Score.ToString(CultureInfo.InvariantCulture),
             Stage.ToString(CultureInfo.InvariantCulture), Lives.ToString(CultureInfo.InvariantCulture), Duration.ToString(CultureInfo.InvariantCulture),
-            Kills.ToString(CultureInfo.InvariantCulture), IsVerified ? "1" : "0", IsLocal ? "1" : "0", PlayerName, Details ?? string.Empty);
+            TableIndex.ToString(CultureInfo.InvariantCulture), IsVerified ? "1" : "0", IsLocal ? "1" : "0", PlayerName, Details ?? string.Empty);
     }
 
     /// <summary>
@@ -113,7 +113,7 @@ public sealed class ScoreEntry : IComparable<ScoreEntry>
             !int.TryParse(fields[2], NumberStyles.Integer, CultureInfo.InvariantCulture, out Stage) ||
             !int.TryParse(fields[3], NumberStyles.Integer, CultureInfo.InvariantCulture, out Lives) ||
             !long.TryParse(fields[4], NumberStyles.Integer, CultureInfo.InvariantCulture, out Duration) ||
-            !int.TryParse(fields[5], NumberStyles.Integer, CultureInfo.InvariantCulture, out Kills) ||
+            !int.TryParse(fields[5], NumberStyles.Integer, CultureInfo.InvariantCulture, out TableIndex) ||
             fields[8].Length == 0)
         {
             return false;
@@ -144,7 +144,7 @@ public sealed class ScoreEntry : IComparable<ScoreEntry>
         writer.Write(Stage);
         writer.Write(Lives);
         writer.Write(Duration);
-        writer.Write(Kills);
+        writer.Write(TableIndex);
         writer.Write(IsVerified);
         writer.Write(IsLocal);
         return true;
@@ -164,7 +164,7 @@ public sealed class ScoreEntry : IComparable<ScoreEntry>
             int stage = reader.ReadInt32();
             int lives = reader.ReadInt32();
             long duration = reader.ReadInt64();
-            int kills = reader.ReadInt32();
+            int tableIndex = reader.ReadInt32();
             bool isVerified = reader.ReadBoolean();
             bool isLocal = reader.ReadBoolean();
 
@@ -180,7 +180,7 @@ public sealed class ScoreEntry : IComparable<ScoreEntry>
             Stage = stage;
             Lives = lives;
             Duration = duration;
-            Kills = kills;
+            TableIndex = tableIndex;
             IsVerified = isVerified;
             IsLocal = isLocal;
             return true;

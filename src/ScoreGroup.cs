@@ -5,17 +5,17 @@ using System.Collections.Generic;
 /// </summary>
 public sealed class ScoreGroup : List<ScoreEntry>
 {
-    private string mRegion;
-    private bool mHasLoseReplayReturned;
+    private string mTitle;
+    private bool mIsLocal;
 
     public void SetTitle(string title)
     {
-        mRegion = title;
+        mTitle = title;
     }
 
     public string GetTitle()
     {
-        return mRegion;
+        return mTitle;
     }
 
     /// <summary>
@@ -23,11 +23,11 @@ public sealed class ScoreGroup : List<ScoreEntry>
     /// </summary>
     public void SetLocal(bool isLocal)
     {
-        mHasLoseReplayReturned = isLocal;
+        mIsLocal = isLocal;
     }
 
-    public bool HasLoseReplay()
+    public bool IsLocal()
     {
-        return mHasLoseReplayReturned;
+        return mIsLocal;
     }
 }

@@ -60,7 +60,7 @@ public sealed class MenuTests
             List<ScoreGroup> groups = GameDriver.Field<List<ScoreGroup>>(scores, "mLeaderBoardData");
             Assert.Equal(StringTable.Get(-1914060821), Assert.Single(groups).GetTitle());
             Assert.Equal(StringTable.Get(-1914061037), groups[0][0].PlayerName);
-            Assert.Equal(string.Empty, groups[0][0].GetDisplayId());
+            Assert.Equal(string.Empty, groups[0][0].GetScoreText());
 
             driver.Press(Keys.B);
             driver.RunUntil(() => driver.Top<MainMenuScreen>() != null);
@@ -74,7 +74,7 @@ public sealed class MenuTests
             driver.RunUntil(() => driver.Top<HighScoreScreen>() != null && driver.Top<HighScoreScreen>().IsContentLoaded);
 
             groups = GameDriver.Field<List<ScoreGroup>>(driver.Top<HighScoreScreen>(), "mLeaderBoardData");
-            Assert.Equal("321", Assert.Single(Assert.Single(groups)).GetDisplayId());
+            Assert.Equal("321", Assert.Single(Assert.Single(groups)).GetScoreText());
             Assert.Equal("1", groups[0][0].Badge);
         }
     }

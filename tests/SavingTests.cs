@@ -103,7 +103,7 @@ public sealed class SavingTests : IDisposable
         Assert.Equal(500, page[1].Score);
         Assert.Equal("World_x", page[1].Details);
         Assert.Equal(TimeSpan.FromSeconds(12).Ticks, page[1].Duration);
-        Assert.Equal("2", page[1].Region);
+        Assert.Equal("2", page[1].Rank);
     }
 
     [Fact]

@@ -140,7 +140,7 @@ public sealed class TrialAndSharingTests
             sent.Stage = 2;
             sent.Lives = 3;
             sent.Duration = 987654321;
-            sent.Kills = 0;
+            sent.TableIndex = 0;
             sent.IsVerified = true;
             sent.IsLocal = true;
 
@@ -158,7 +158,7 @@ public sealed class TrialAndSharingTests
             Assert.True(received.ReadBinaryHighscoreEntry(reader));
             Assert.Equal(0, received.CompareTo(sent));
             Assert.Equal(new object[] { "World_y", 2, 3, 987654321L, 0, true, true },
-                new object[] { received.Details, received.Stage, received.Lives, received.Duration, received.Kills, received.IsVerified, received.IsLocal });
+                new object[] { received.Details, received.Stage, received.Lives, received.Duration, received.TableIndex, received.IsVerified, received.IsLocal });
 
             guest.LocalGamers[0].ReceiveData(reader, out sender);
             Assert.False(new ScoreEntry().ReadBinaryHighscoreEntry(reader));
