@@ -298,7 +298,7 @@ public sealed class FeatureFlags : DrawableGameComponent
         _currentTime += time;
 
 
-        NetworkScoreComponent.IsOnlineEnabled = gameTime.IsRunningSlowly;
+        NetworkScoreComponent.IsRunningSlowly = gameTime.IsRunningSlowly;
 
         _input.UpdateState(time);
 

@@ -181,7 +181,7 @@ internal sealed class GameplayScreen : GameScreen
                     GetScreenManager().ShowComposeMessage(NetworkScoreComponent.ActivePlayerIndex, string.Format(StringTable.Get(-1914064185), ((int)(NetworkScoreComponent.GetTarget() * mapMultiplier)).ToString()));
                 }
             }
-            else if (NetworkScoreComponent.IsGameOver && Player.IsActive && input.IsButtonPressed(Buttons.Start, NetworkScoreComponent.ActivePlayerIndex))
+            else if (NetworkScoreComponent.IsLevelLoaded && Player.IsActive && input.IsButtonPressed(Buttons.Start, NetworkScoreComponent.ActivePlayerIndex))
             {
                 var menu = new PauseMenuScreen(NetworkScoreComponent.ActivePlayerIndex);
                 menu.AddSelected(new EventHandler<PlayerEventArgs>(LoadLevel));
@@ -203,7 +203,7 @@ internal sealed class GameplayScreen : GameScreen
         NetworkScoreComponent.SetTarget(0);
         NetworkScoreComponent.SetScore(0);
         NetworkScoreComponent.SetVolume(1f);
-        NetworkScoreComponent.Offset = 0f;
+        NetworkScoreComponent.PlayTime = 0f;
         NetworkScoreComponent.IsMenuOpen = false;
         _isNewHighScore = false;
 
@@ -211,13 +211,13 @@ internal sealed class GameplayScreen : GameScreen
         {
             // When content is already loaded, as on a restart, the world is rebuilt here. On the
             // first load, ThreadedLoadContent builds it instead.
-            NetworkScoreComponent.IsGameOver = true;
+            NetworkScoreComponent.IsLevelLoaded = true;
             Physics.World.Clear();
             CreateBounds();
         }
         else
         {
-            NetworkScoreComponent.IsGameOver = true;
+            NetworkScoreComponent.IsLevelLoaded = true;
         }
 
         ScreenShakeTime = 0f;
@@ -318,13 +318,13 @@ internal sealed class GameplayScreen : GameScreen
                 Physics.World.Step(Math.Min(elapsedTime, MAX_PHYSICS_TIMESTEP));
             }
 
-            if (NetworkScoreComponent.IsGameOver)
+            if (NetworkScoreComponent.IsLevelLoaded)
             {
                 if (!NetworkScoreComponent.IsMenuOpen && Player.IsActive)
                 {
-                    // Offset counts time played in the run. It is saved with the record and also
+                    // PlayTime counts time played in the run. It is saved with the record and also
                     // drives the boost gauge flashing.
-                    NetworkScoreComponent.Offset += elapsedTime;
+                    NetworkScoreComponent.PlayTime += elapsedTime;
                 }
                 if (ScreenShakeTime > 0f)
                 {
@@ -562,7 +562,7 @@ internal sealed class GameplayScreen : GameScreen
                 {
                     // The level name is the text after the last separator in the path. If there is
                     // no separator, LastIndexOf returns -1 and the whole path is used.
-                    NetworkScoreComponent.Instance.AddRecord(NetworkScoreComponent.ActivePlayerIndex, (int)(NetworkScoreComponent.GetTarget() * mapMultiplier), _levelGroupLocation.Substring(_levelGroupLocation.LastIndexOf(StringTable.Get(-1914063224)) + 1, _levelGroupLocation.Length - (_levelGroupLocation.LastIndexOf(StringTable.Get(-1914063224)) + 1)), 1, NetworkScoreComponent.GetScore(), NetworkScoreComponent.Offset);
+                    NetworkScoreComponent.Instance.AddRecord(NetworkScoreComponent.ActivePlayerIndex, (int)(NetworkScoreComponent.GetTarget() * mapMultiplier), _levelGroupLocation.Substring(_levelGroupLocation.LastIndexOf(StringTable.Get(-1914063224)) + 1, _levelGroupLocation.Length - (_levelGroupLocation.LastIndexOf(StringTable.Get(-1914063224)) + 1)), 1, NetworkScoreComponent.GetScore(), NetworkScoreComponent.PlayTime);
                     _seekers.Clear();
                     _bubbles.Clear();
                     _screenBlack = false;
@@ -649,9 +649,9 @@ internal sealed class GameplayScreen : GameScreen
     private void UpdateTexture(float elapsedTime, Viewport screenViewport)
     {
         _screenDimTimer -= elapsedTime;
-        // The overlay texture is redrawn every 0.05 s, or every 0.07 s when online is enabled. It
-        // is also redrawn when nothing has been drawn yet, or when the device has lost the render
-        // target's contents.
+        // The overlay texture is redrawn every 0.05 s, or every 0.07 s while the game runs slowly.
+        // It is also redrawn when nothing has been drawn yet, or when the device has lost the
+        // render target's contents.
         if (_screenDimTimer < 0f || _blackScreenLevelBackgroundTexture == null || _levelBackgroundRenderTarget.IsContentLost)
         {
             // The render target is rebuilt only when it is missing or its width no longer matches
@@ -678,7 +678,7 @@ internal sealed class GameplayScreen : GameScreen
             // passed in is restored afterwards.
             GetScreenManager().GetGraphicsDevice().Viewport = screenViewport;
 
-            if (NetworkScoreComponent.IsOnlineEnabled)
+            if (NetworkScoreComponent.IsRunningSlowly)
             {
                 _screenDimTimer = 0.07f;
                 return;
@@ -869,7 +869,7 @@ internal sealed class GameplayScreen : GameScreen
             {
                 // At full charge the boost icon pulses with a sine of time / 0.2. Negative values
                 // darken the icon fully.
-                boostFlash = 1f * (float)Math.Sin(NetworkScoreComponent.Offset / 0.2f);
+                boostFlash = 1f * (float)Math.Sin(NetworkScoreComponent.PlayTime / 0.2f);
             }
             Color boostColor = new Color(boostFlash, boostFlash, boostFlash);
             DrawingManager.DrawOnLayer(new DrawRequest(screenManager.ButtonXTexture, gaugePosition, new Vector2(0.5f), true, true, 0f,

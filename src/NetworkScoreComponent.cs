@@ -13,7 +13,7 @@ using Microsoft.Xna.Framework.Storage;
 public sealed class NetworkScoreComponent : GameComponent
 {
     public static PlayerIndex ActivePlayerIndex = PlayerIndex.One;
-    public static bool IsOnlineEnabled = false;
+    public static bool IsRunningSlowly = false;
 
     // The resolution that the game should be played at.
     public static Point ViewportSize;
@@ -32,7 +32,7 @@ public sealed class NetworkScoreComponent : GameComponent
 
     public static bool IsInputLocked = false;
     public static bool IsMenuOpen = false;
-    public static bool IsGameOver = false;
+    public static bool IsLevelLoaded = false;
 
     public static Material DefaultMaterial;
 
@@ -47,7 +47,7 @@ public sealed class NetworkScoreComponent : GameComponent
     public static int Score = 0;
     public static string ScoreText = "0";
 
-    public static float Offset = 0;
+    public static float PlayTime = 0;
 
     private static float volume = 1;
     public static string VolumeText = "1m";
@@ -59,7 +59,7 @@ public sealed class NetworkScoreComponent : GameComponent
     public static bool IsStorageReady = true;
     public static bool IsSyncEnabled = true;
 
-    public static string ModeLabel = StringTable.Get(-1914061494);
+    public static string ContainerTitle = StringTable.Get(-1914061494);
 
     public static int SettingsVersion = 1001;
     public static int LoadedVersion = 1001;
@@ -78,7 +78,7 @@ public sealed class NetworkScoreComponent : GameComponent
     public static string BuildTag = StringTable.Get(-1914061500);
 
     private bool dataHasChanged;
-    private bool hasControllerChanged;
+    private bool hasDeviceChanged;
 
     private bool highscoresLoaded;
     private bool remoteEntriesReceived;
@@ -113,7 +113,7 @@ public sealed class NetworkScoreComponent : GameComponent
     private List<ScoreEntry>[] entries = new List<ScoreEntry>[1];
 
     private bool highscoreHasBeenRetrieved;
-    private bool shouldRegenerate;
+    private bool storageDeviceSet;
 
     protected StorageContainer storage;
 
@@ -123,7 +123,7 @@ public sealed class NetworkScoreComponent : GameComponent
         : base(game)
     {
         Instance = this;
-        shouldRegenerate = false;
+        storageDeviceSet = false;
 
         IsTrialMode = Guide.IsTrialMode;
         SessionRefreshSeconds = 240f;
@@ -189,7 +189,7 @@ public sealed class NetworkScoreComponent : GameComponent
 
     public void ResetRecords()
     {
-        shouldRegenerate = false;
+        storageDeviceSet = false;
 
         // Create default highscore tables.
         for (int i = 0; i < 1; ++i)
@@ -404,7 +404,7 @@ public sealed class NetworkScoreComponent : GameComponent
     public void SaveAll(StorageContainer saveSource, bool saveNow, bool noMessages)
     {
         // Nothing is saved until SetStorageDevice has finished once.
-        if (!shouldRegenerate)
+        if (!storageDeviceSet)
         {
             return;
         }
@@ -882,7 +882,7 @@ public sealed class NetworkScoreComponent : GameComponent
         }
         else
         {
-            hasControllerChanged = true;
+            hasDeviceChanged = true;
         }
 
         SaveDirectory = string.Empty;
@@ -909,7 +909,7 @@ public sealed class NetworkScoreComponent : GameComponent
 
             if (LoadSettings(saveSource))
             {
-                hasControllerChanged = false;
+                hasDeviceChanged = false;
             }
 
             saveSource.DisposeContainer();
@@ -919,7 +919,7 @@ public sealed class NetworkScoreComponent : GameComponent
         }
 
         // Saving and Update stay inactive until this point.
-        shouldRegenerate = true;
+        storageDeviceSet = true;
     }
 
     private static bool IsGamerServicesComponent(IGameComponent component)
@@ -1038,7 +1038,7 @@ public sealed class NetworkScoreComponent : GameComponent
 
     public override void Update(GameTime gameTime)
     {
-        if (!shouldRegenerate)
+        if (!storageDeviceSet)
         {
             return;
         }
@@ -1058,7 +1058,7 @@ public sealed class NetworkScoreComponent : GameComponent
         // Any pending reload, score change, settings change or device change starts a storage
         // pass. When the device is missing or disconnected, the lists are rebuilt in memory and
         // every flag is cleared, so the changes are not written to storage.
-        if (isFullReloadPending || ScoresDirty || dataHasChanged || hasControllerChanged)
+        if (isFullReloadPending || ScoresDirty || dataHasChanged || hasDeviceChanged)
         {
             if (ActiveStorageDevice != null && !ActiveStorageDevice.IsConnected)
             {
@@ -1068,7 +1068,7 @@ public sealed class NetworkScoreComponent : GameComponent
                 }
 
                 isFullReloadPending = false;
-                hasControllerChanged = false;
+                hasDeviceChanged = false;
                 ScoresDirty = false;
                 dataHasChanged = false;
             }
@@ -1082,7 +1082,7 @@ public sealed class NetworkScoreComponent : GameComponent
                 }
 
                 isFullReloadPending = false;
-                hasControllerChanged = false;
+                hasDeviceChanged = false;
                 ScoresDirty = false;
                 dataHasChanged = false;
             }
@@ -1109,12 +1109,12 @@ public sealed class NetworkScoreComponent : GameComponent
                         // Settings are reloaded after a device change before any save. A save is
                         // also held back while the reload is still pending, so that values just
                         // loaded are not overwritten with defaults.
-                        if (hasControllerChanged && LoadSettings(storage))
+                        if (hasDeviceChanged && LoadSettings(storage))
                         {
-                            hasControllerChanged = false;
+                            hasDeviceChanged = false;
                         }
 
-                        if (dataHasChanged && !hasControllerChanged && SaveSettings(storage))
+                        if (dataHasChanged && !hasDeviceChanged && SaveSettings(storage))
                         {
                             dataHasChanged = false;
                         }

@@ -18,8 +18,8 @@ Opening,
 Opened
 }
 public StorageContainer(string name,bool blocking){
-// The container title is always ModeLabel. The name argument is only stored in ContainerName.
-fileAsyncResult = NetworkScoreComponent.Instance.ActiveStorageDevice.BeginOpenContainer(NetworkScoreComponent.ModeLabel, null, null);
+// The container title is always ContainerTitle. The name argument is only stored in ContainerName.
+fileAsyncResult = NetworkScoreComponent.Instance.ActiveStorageDevice.BeginOpenContainer(NetworkScoreComponent.ContainerTitle, null, null);
             if (blocking) 
 			{
 

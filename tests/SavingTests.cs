@@ -24,7 +24,7 @@ public sealed class SavingTests : IDisposable
 
     private string SaveFile(string name)
     {
-        return Path.Combine(mFolder, NetworkScoreComponent.ModeLabel, name);
+        return Path.Combine(mFolder, NetworkScoreComponent.ContainerTitle, name);
     }
 
     /// <summary>
