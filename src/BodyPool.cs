@@ -7,11 +7,11 @@ using Microsoft.Xna.Framework;
 /// </summary>
 sealed class BodyPool : List<Shard>
 {
-    private SparkPool2 mParent;
+    private SparkPool2 mSparks;
 
     public BodyPool(SparkPool2 manager)
     {
-        mParent = manager;
+        mSparks = manager;
     }
 
     /// <summary>
@@ -30,7 +30,7 @@ sealed class BodyPool : List<Shard>
         }
 
         // Create a new shard
-        Add(new Shard(mParent, position));
+        Add(new Shard(mSparks, position));
     }
 
     /// <summary>

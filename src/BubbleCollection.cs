@@ -4,17 +4,17 @@ using Avoider;
 using Microsoft.Xna.Framework;
 
 /// <summary>
-/// A list of bubbles holding a BlastPool built on the given spark pool. Index counts the bubbles
-/// that have not popped.
+/// A list of bubbles holding a BlastPool built on the given spark pool. ActiveCount counts the
+/// bubbles that have not popped.
 /// </summary>
 internal sealed class BubbleCollection : List<Bubble>
 {
     private BlastPool mBlastPool;
-    public int Index;
+    public int ActiveCount;
 
     public BubbleCollection(SparkPool2 sparkPool)
     {
-        Index = 0;
+        ActiveCount = 0;
         mBlastPool = new BlastPool(sparkPool);
     }
 
@@ -28,7 +28,7 @@ internal sealed class BubbleCollection : List<Bubble>
 
     public void Update(float elapsed)
     {
-        Index = 0;
+        ActiveCount = 0;
 
         foreach (Bubble bubble in this)
         {
@@ -36,7 +36,7 @@ internal sealed class BubbleCollection : List<Bubble>
 
             if (!bubble.IsPopped)
             {
-                Index++;
+                ActiveCount++;
             }
         }
 

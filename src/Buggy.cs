@@ -24,7 +24,7 @@ sealed class Buggy
     public float Health;
     float engineForce;
     float wheelAngle;
-    Vector2 laptopScale = new Vector2(10, 10);
+    Vector2 laptopPosition = new Vector2(10, 10);
 
     Body laptopBase;
     Body rightWheel;
@@ -47,7 +47,7 @@ sealed class Buggy
     PersonalParticleEmittor trailParticles;
     PersonalParticleEmittor turboParticles;
 
-    float hardBoostTimer;
+    float startDelayTimer;
     float thrusterContactParticlesTimeFading;
     public float boostCharge;
     float boostCooldown;
@@ -66,7 +66,7 @@ sealed class Buggy
         sparkPool = sparks;
         // The body's initial position is in physics units, so pixels are divided by 16.
         // ResetToPosition repeats this at the end of the constructor.
-        laptopScale = startingPosition / 16f;
+        laptopPosition = startingPosition / 16f;
 
         #region Creating Bodies and Fixtures
 
@@ -74,28 +74,28 @@ sealed class Buggy
         laptopBase.BodyType = BodyType.Dynamic;
         laptopBase.LinearDamping = 1f;
         laptopBase.AngularDamping = 1f;
-        laptopBase.Position = laptopScale;
+        laptopBase.Position = laptopPosition;
         laptopBase.UserData = this;
         laptopBase.CollisionCategories = Category.Cat6;
 
         rightSpring = new Body(Physics.World);
         rightSpring.BodyType = BodyType.Dynamic;
-        rightSpring.Position = laptopScale + thruster0Offset;
+        rightSpring.Position = laptopPosition + thruster0Offset;
         rightSpring.CollisionCategories = Category.Cat6;
 
         leftSpring = new Body(Physics.World);
         leftSpring.BodyType = BodyType.Dynamic;
-        leftSpring.Position = laptopScale + thruster1Offset;
+        leftSpring.Position = laptopPosition + thruster1Offset;
         leftSpring.CollisionCategories = Category.Cat6;
 
         rightWheel = new Body(Physics.World);
         rightWheel.BodyType = BodyType.Dynamic;
-        rightWheel.Position = laptopScale + wheelOffset;
+        rightWheel.Position = laptopPosition + wheelOffset;
         rightWheel.CollisionCategories = Category.Cat6;
 
         leftWheel = new Body(Physics.World);
         leftWheel.BodyType = BodyType.Dynamic;
-        leftWheel.Position = laptopScale + wheel2Offset;
+        leftWheel.Position = laptopPosition + wheel2Offset;
         leftWheel.CollisionCategories = Category.Cat6;
 
         PolygonShape shape = new PolygonShape(1f);
@@ -233,7 +233,7 @@ sealed class Buggy
         velocityCached = "";
         // The value 2 starts the start-of-stage delay. Step plays the start cue when it sees
         // exactly 2, so this must stay equal to the literal checked there.
-        hardBoostTimer = 2f;
+        startDelayTimer = 2f;
         thrusterContactParticlesTimeFading = 0.8f;
 
         Vector2 scaledDown = new Vector2(startingPosition.X / 16f, startingPosition.Y / 16f);
@@ -326,15 +326,15 @@ sealed class Buggy
 
         // The cue plays only on the first Step after a reset, because the timer still holds
         // exactly 2.
-        if(hardBoostTimer == 2f) AudioManager.PlayCue(SoundCategory.SFX, "openui");
-        if (hardBoostTimer > 0f)
+        if(startDelayTimer == 2f) AudioManager.PlayCue(SoundCategory.SFX, "openui");
+        if (startDelayTimer > 0f)
         {
             // Clamping to zero makes the equality test below fire exactly once, giving one
             // vibration pulse when the countdown ends.
-            hardBoostTimer = Math.Max(0f, hardBoostTimer - elapsedSeconds);
-            if (hardBoostTimer == 0f) { GameplayScreen.vibrationLevels[(int)NetworkScoreComponent.ActivePlayerIndex] = new Vector2(0.99f, 0.5f); }
+            startDelayTimer = Math.Max(0f, startDelayTimer - elapsedSeconds);
+            if (startDelayTimer == 0f) { GameplayScreen.vibrationLevels[(int)NetworkScoreComponent.ActivePlayerIndex] = new Vector2(0.99f, 0.5f); }
         }
-        if (hardBoostTimer <= 0f)
+        if (startDelayTimer <= 0f)
         {
             #region LOGIC FOR LEFT AND RIGHT THRUSTER
 
@@ -366,7 +366,7 @@ sealed class Buggy
 
         // During the start delay, steering still updates but engine load, trails, dust, particles,
         // boost and deactivation all wait.
-        if (hardBoostTimer > 0f) return;
+        if (startDelayTimer > 0f) return;
 
         #region Effects
         float speed = laptopBase.LinearVelocity.Length();

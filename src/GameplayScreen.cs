@@ -48,21 +48,21 @@ internal sealed class GameplayScreen : GameScreen
     private float _reverseTimer;
     private bool _dimScreen;
     private float _dimScreenTimer;
-    public static ParticleEmitterPool Sounds;
+    public static ParticleEmitterPool Banners;
     private Song _songToPlay;
-    private float _checkVolumeTimer;
-    private float _changeVolumeCooldown = 3f;
+    private float _checkMusicTimer;
+    private float _checkMusicCooldown = 3f;
     private bool isPlayingSong;
     private Effect _reverseEffect;
     private Texture2D _screenBackgroundTexture;
     private Texture2D _reverseEffectTex;
     private Texture2D _distortionTexture;
-    private Texture2D _gameOver;
+    private Texture2D _scorePanel;
     private Texture2D _gameResultsHUD;
     private Texture2D _pauseTex;
     private Texture2D _gaugeNeedle;
-    private Texture2D _carHealth;
-    private Texture2D _planeHealth;
+    private Texture2D _boostGauge;
+    private Texture2D _engineGauge;
     private String _levelGroupLocation;
 
     private float mapMultiplier;
@@ -128,12 +128,12 @@ internal sealed class GameplayScreen : GameScreen
         _screenBackgroundTexture = null;
         _reverseEffectTex = null;
         _distortionTexture = null;
-        _gameOver = null;
+        _scorePanel = null;
         _gameResultsHUD = null;
         _pauseTex = null;
         _gaugeNeedle = null;
-        _carHealth = null;
-        _planeHealth = null;
+        _boostGauge = null;
+        _engineGauge = null;
         if (_levelBackgroundRenderTarget != null) _levelBackgroundRenderTarget.Dispose();
         _levelBackgroundRenderTarget = null;
         _blackScreenLevelBackgroundTexture = null;
@@ -369,7 +369,7 @@ internal sealed class GameplayScreen : GameScreen
                         BombCooldown -= elapsedTime;
                         // A new wave begins when the cooldown runs out, or early once every bubble
                         // is gone after the first wave.
-                        if (BombCooldown < 0f || (_bubbles.Index == 0 && NetworkScoreComponent.GetScore() > 0))
+                        if (BombCooldown < 0f || (_bubbles.ActiveCount == 0 && NetworkScoreComponent.GetScore() > 0))
                         {
                             // Seekers are added only on the first frame of a wave countdown
                             // (_enemySpawnTime is still exactly 4) and only when the score is a
@@ -412,8 +412,8 @@ internal sealed class GameplayScreen : GameScreen
                             // run's score.
                             if (_enemySpawnTime == 4f && NetworkScoreComponent.Score > 0)
                             {
-                                NetworkScoreComponent.SetTarget(NetworkScoreComponent.GetTarget() + _bubbles.Index);
-                                Sounds.Emit(ParticleEmitterPool.EmitterSettings.Ready);
+                                NetworkScoreComponent.SetTarget(NetworkScoreComponent.GetTarget() + _bubbles.ActiveCount);
+                                Banners.Emit(ParticleEmitterPool.EmitterSettings.Ready);
                             }
 
                             _enemySpawnTime -= elapsedTime;
@@ -425,7 +425,7 @@ internal sealed class GameplayScreen : GameScreen
                                     _greyScale = true;
                                 }
 
-                                Sounds.Emit(ParticleEmitterPool.EmitterSettings.Go);
+                                Banners.Emit(ParticleEmitterPool.EmitterSettings.Go);
 
                                 // After a wave starts, the next one begins 25 s later unless all
                                 // bubbles are cleared first.
@@ -580,12 +580,12 @@ internal sealed class GameplayScreen : GameScreen
                 }
             }
             SceneCamera.Update(elapsedTime);
-            Sounds.Update(elapsedTime);
+            Banners.Update(elapsedTime);
 
             // The music check runs at most every 3 s. Any exception from it is swallowed so that
             // playback problems do not stop the game loop.
-            _checkVolumeTimer -= elapsedTime;
-            if (_checkVolumeTimer < 0f && !NetworkScoreComponent.IsInputLocked)
+            _checkMusicTimer -= elapsedTime;
+            if (_checkMusicTimer < 0f && !NetworkScoreComponent.IsInputLocked)
             {
                 try
                 {
@@ -595,7 +595,7 @@ internal sealed class GameplayScreen : GameScreen
                 {
                     //Just swallow exception
                 }
-                _checkVolumeTimer = _changeVolumeCooldown;
+                _checkMusicTimer = _checkMusicCooldown;
             }
         }
 
@@ -740,7 +740,7 @@ internal sealed class GameplayScreen : GameScreen
 
         spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend);
 
-        spriteBatch.Draw(_gameOver, Vector2.Zero, new Rectangle(0, 0, _gameOver.Width, _gameOver.Height), Color.White, 0f, Vector2.Zero,
+        spriteBatch.Draw(_scorePanel, Vector2.Zero, new Rectangle(0, 0, _scorePanel.Width, _scorePanel.Height), Color.White, 0f, Vector2.Zero,
             1f, SpriteEffects.None, 0f);
 
         spriteBatch.DrawString(font, NetworkScoreComponent.ScoreText, new Vector2(154, 94),
@@ -858,7 +858,7 @@ internal sealed class GameplayScreen : GameScreen
         else
         {
             Vector2 gaugePosition = new Vector2(1115f, 580f);
-            DrawingManager.DrawOnLayer(new DrawRequest(_carHealth, gaugePosition, new Vector2(130f, 130f), false, true, 0f,
+            DrawingManager.DrawOnLayer(new DrawRequest(_boostGauge, gaugePosition, new Vector2(130f, 130f), false, true, 0f,
                 new Vector2(0.7f), Color.White * (1f - _dimScreenTimer) * 0.6f), 1, DrawingBlendingType.AlphaNonPremultiplied);
             DrawingManager.DrawOnLayer(new DrawRequest(_gaugeNeedle, gaugePosition, new Vector2(_gaugeNeedle.Width * 0.5f, 98f), false, true,
                 -2.3561945f + Player.boostCharge * MathHelper.Pi,
@@ -876,7 +876,7 @@ internal sealed class GameplayScreen : GameScreen
                 new Vector2(0.3f), boostColor * (1f - _dimScreenTimer)), 1, DrawingBlendingType.AlphaNonPremultiplied);
 
             gaugePosition = new Vector2(980f, 600f);
-            DrawingManager.DrawOnLayer(new DrawRequest(_planeHealth, gaugePosition, new Vector2(130f, 130f), false, true, 0f,
+            DrawingManager.DrawOnLayer(new DrawRequest(_engineGauge, gaugePosition, new Vector2(130f, 130f), false, true, 0f,
                 new Vector2(0.5f), Color.White * (1f - _dimScreenTimer) * 0.6f), 1, DrawingBlendingType.AlphaNonPremultiplied);
             DrawingManager.DrawOnLayer(new DrawRequest(_gaugeNeedle, gaugePosition, new Vector2(_gaugeNeedle.Width * 0.5f, 98f), false, true,
                 -2.3561945f + Player.engineLoad * MathHelper.Pi,
@@ -919,7 +919,7 @@ internal sealed class GameplayScreen : GameScreen
                 Vector2.Zero, 0.8f, SpriteEffects.None, 0f, 1);
         }
 
-        Sounds.Draw(elapsedTime);
+        Banners.Draw(elapsedTime);
         // Camera 4 is selected after the scene has been drawn. The text below switches back to
         // camera 0 before drawing.
         DrawingManager.ActiveDrawingCamera = 4;
@@ -1036,15 +1036,15 @@ internal sealed class GameplayScreen : GameScreen
         _screenBackgroundTexture = content.Load<Texture2D>(StringTable.Get(-1914063293));
         _reverseEffectTex = content.Load<Texture2D>(StringTable.Get(-1914063252));
         _distortionTexture = content.Load<Texture2D>(StringTable.Get(-1914062964));
-        _gameOver = content.Load<Texture2D>(StringTable.Get(-1914062932));
+        _scorePanel = content.Load<Texture2D>(StringTable.Get(-1914062932));
         _gameResultsHUD = content.Load<Texture2D>(StringTable.Get(-1914062899));
         _pauseTex = content.Load<Texture2D>(StringTable.Get(-1914062877));
         _gaugeNeedle = content.Load<Texture2D>(StringTable.Get(-1914063092));
-        _carHealth = content.Load<Texture2D>(StringTable.Get(-1914063071));
-        _planeHealth = content.Load<Texture2D>(StringTable.Get(-1914063035));
+        _boostGauge = content.Load<Texture2D>(StringTable.Get(-1914063071));
+        _engineGauge = content.Load<Texture2D>(StringTable.Get(-1914063035));
 
         SharedAssets.LoadTexture(content);
-        Sounds = new ParticleEmitterPool();
+        Banners = new ParticleEmitterPool();
         TransitionSprite.LoadTextures(content);
         TransitionSprite.TextFont = GetScreenManager().GetSecondaryFont();
 

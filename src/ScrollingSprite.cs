@@ -27,7 +27,7 @@ internal sealed class ScrollingSprite
     {
     }
 
-    public ScrollingSprite(string ImageName, Vector2 pos, Vector2 pivot, bool isPivotRelative, bool preserverPivotPoint, Vector2 initSpeed, int DrawLayer, FloodedRenderEngine.Drawing.DrawingBlendingType BType)
+    public ScrollingSprite(string ImageName, Vector2 pos, Vector2 pivot, bool isPivotRelative, bool absCoords, Vector2 initSpeed, int DrawLayer, FloodedRenderEngine.Drawing.DrawingBlendingType BType)
     {
         Layer = DrawLayer;
         BlendingType = BType;
@@ -44,7 +44,7 @@ internal sealed class ScrollingSprite
         Request.scaleRatio = new Vector2(1.0f);
         Request.rotation = 0.0f;
         Request.position = pos;
-        Request.IgnoreCamera = preserverPivotPoint;
+        Request.IgnoreCamera = absCoords;
     }
 
     #region Update Function

@@ -21,7 +21,7 @@ sealed partial class Shard
 {
     public bool IsAlive;
     private Body Body;
-    private bool HitBasket;
+    private bool IsFuseLit;
     private float DyingTimer;
     private float LastTickTime;
     private int TileIndex;
@@ -79,7 +79,7 @@ sealed partial class Shard
     {
         IsAlive = true;
         CollisionAlpha = 1.0f;
-        HitBasket = false;
+        IsFuseLit = false;
         DyingTimer = 0.3f;
         LastTickTime = 0.0f;
 
@@ -97,11 +97,11 @@ sealed partial class Shard
     /// </summary>
     private bool OnCollision(Fixture f1, Fixture f2, Contact contact)
     {
-        if (IsAlive && CollisionAlpha == 0.0f && !HitBasket)
+        if (IsAlive && CollisionAlpha == 0.0f && !IsFuseLit)
         {
             if (f1.Body.UserData is Buggy || f2.Body.UserData is Buggy)
             {
-                HitBasket = true;
+                IsFuseLit = true;
                 return true;
             }
         }
@@ -149,7 +149,7 @@ sealed partial class Shard
         // Fades out at two units per second, so the fade-in lasts half a second.
         CollisionAlpha = Math.Max(0.0f, CollisionAlpha - (seconds * 2.0f));
 
-        if (HitBasket)
+        if (IsFuseLit)
         {
             // A tick sound plays when the fuse starts and then about every 0.1 seconds of fuse
             // time. With a 0.3-second fuse, that gives roughly three ticks before the explosion.
@@ -203,7 +203,7 @@ sealed partial class Shard
         Request.position = pos;
         Request.scaleRatio = new Vector2(1.0f + (CollisionAlpha * 0.5f));
 
-        if (HitBasket)
+        if (IsFuseLit)
         {
             Request.tint = Color.Red;
         }

@@ -59,12 +59,12 @@ internal sealed class SharedAssets
 
 
 
-    public void Emit(Vector2 velocity, float rotation)
+    public void Emit(Vector2 position, float rotation)
     {
         _particles[_firstFreeParticle].Active = true;
 
         // The argument is scaled by 16. For example, (1, 0) places the particle at (16, 0).
-        _particles[_firstFreeParticle].Position = velocity * 16;
+        _particles[_firstFreeParticle].Position = position * 16;
         _particles[_firstFreeParticle].Rotation = rotation;
 
 

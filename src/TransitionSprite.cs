@@ -22,7 +22,7 @@ sealed class TransitionSprite
     public bool IsActive = true;
     ParticleEmitterPool.EmitterSettings Id;
     bool Appearing = true;
-    float BAGSpeed;
+    float AnimationSpeed;
     float NormalizedAnimationProgress = 0.0f;
     float ActiveBannerTime = 0.0f;
 
@@ -79,7 +79,7 @@ sealed class TransitionSprite
         }
         else
             TextureID = -1;
-        BAGSpeed = 1.0f;
+        AnimationSpeed = 1.0f;
 
         InitialAlphaCoEfficient[0] = 0.0f;
         InitialFontScale[0] = 0.0f;
@@ -186,9 +186,9 @@ sealed class TransitionSprite
     /// <param name="elapsedTime">Previous frametime to apply to internal timers of this element.</param>
     public void Advance(float elapsedTime)
     {
-        // Progress rises by elapsedTime * BAGSpeed and is clamped at 1, so with BAGSpeed 1 each
-        // phase takes one second; at 60 fps it gains about 0.0167 per frame.
-        NormalizedAnimationProgress = Math.Min(1.0f, NormalizedAnimationProgress + elapsedTime * BAGSpeed);
+        // Progress rises by elapsedTime * AnimationSpeed and is clamped at 1, so with AnimationSpeed 1
+        // each phase takes one second; at 60 fps it gains about 0.0167 per frame.
+        NormalizedAnimationProgress = Math.Min(1.0f, NormalizedAnimationProgress + elapsedTime * AnimationSpeed);
         // Index pairs pick the keyframes: 0 to 1 while appearing, 1 to 2 while disappearing, so
         // slot 1 is shared by both phases.
         int i1 = 0, i2 = 1;

@@ -102,7 +102,7 @@ public sealed class RunTests
 
             driver.RunUntil(() => NetworkScoreComponent.GetScore() == 1, 10f);
             Assert.Single(bombs);
-            Assert.Equal(1, bombs.Index);
+            Assert.Equal(1, bombs.ActiveCount);
 
             driver.RunUntil(() => NetworkScoreComponent.GetScore() == 2, 35f);
             Assert.Equal(2, bombs.Count);

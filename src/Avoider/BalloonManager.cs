@@ -104,7 +104,7 @@ namespace Avoider
         private DrawRequest BalloonDrawReq;
         private DrawRequest BalloonOutlineDrawReq;
         private PersonalParticleEmittor EmitHelium, EmitHelium2;
-        private Vector2 Throw;
+        private Vector2 TargetPosition;
 
         public Seeker(CollisionBurstPool PlayerManager, BodyPool EnemyManager, Vector2 Position, Vector2 Target, bool IsEnemy)
         {
@@ -155,17 +155,17 @@ namespace Avoider
         {
             IsActive = true;
             this.IsEnemy = IsEnemy;
-            this.Throw = Target;
+            this.TargetPosition = Target;
 
             // A zero target means no target was given, so the seeker heads for the center of the
             // map in pixels.
-            if (this.Throw == Vector2.Zero)
+            if (this.TargetPosition == Vector2.Zero)
             {
-                this.Throw = new Vector2(GameplayScreen.CurrentMap.MapDimensions.X * GameplayScreen.CurrentMap.TileSize.X * 0.5f, GameplayScreen.CurrentMap.MapDimensions.Y * GameplayScreen.CurrentMap.TileSize.Y * 0.5f);
+                this.TargetPosition = new Vector2(GameplayScreen.CurrentMap.MapDimensions.X * GameplayScreen.CurrentMap.TileSize.X * 0.5f, GameplayScreen.CurrentMap.MapDimensions.Y * GameplayScreen.CurrentMap.TileSize.Y * 0.5f);
             }
             else
             {
-                this.Throw = Target;
+                this.TargetPosition = Target;
             }
 
             if (this.IsEnemy)
@@ -223,7 +223,7 @@ namespace Avoider
             {
                 // Drops a charge only within 100 pixels of the target and once the cooldown has
                 // run out.
-                if (ShootTimer < 0 && charges > 0 && Vector2.Distance(Throw, BalloonBody.Position * 16) < 100)
+                if (ShootTimer < 0 && charges > 0 && Vector2.Distance(TargetPosition, BalloonBody.Position * 16) < 100)
                 {
                     // Enemy seekers spawn into the enemy body pool; the others spawn player bursts
                     // at the same physics position.
@@ -243,7 +243,7 @@ namespace Avoider
                 ShootTimer -= timeDelta;
 
                 //rot the balloon to follow target!
-                float Alpha = (float)Math.Atan2(Throw.Y - (BalloonBody.Position.Y * 16), Throw.X - (BalloonBody.Position.X * 16));
+                float Alpha = (float)Math.Atan2(TargetPosition.Y - (BalloonBody.Position.Y * 16), TargetPosition.X - (BalloonBody.Position.X * 16));
                 // Subtracts a quarter turn so the body's local +Y axis, which the thrust below
                 // pushes along, points at the target.
                 Alpha -= MathHelper.PiOver2;
@@ -259,8 +259,8 @@ namespace Avoider
             // follow its rotation.
             Vector2 Forwards = new Vector2(1, 0);
 
-            Matrix rand = Matrix.CreateRotationZ(BalloonBody.Rotation);
-            Vector2 vec = Vector2.Transform(Forwards, rand);
+            Matrix rotation = Matrix.CreateRotationZ(BalloonBody.Rotation);
+            Vector2 vec = Vector2.Transform(Forwards, rotation);
 
             Vector2 LeftBalloon = new Vector2(vec.X * 30.0f, vec.Y * 30.0f);
             Vector2 RightBalloon = new Vector2(vec.X * -30.0f, vec.Y * -30.0f);
