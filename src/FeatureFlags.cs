@@ -48,7 +48,7 @@ public sealed class FeatureFlags : DrawableGameComponent
     List<GameScreen>      _screensTemp        ;
     List<GameScreen>      _screensToUpdate    ;
     InputState            _input              ;
-    SpriteFont            _backgroundText     ;
+    SpriteFont            _font               ;
     SpriteFont            _fontLarge;
     /// <summary>
     /// True only while OnGamerSignOut tears the stack down and pushes the title screen.
@@ -148,7 +148,7 @@ public sealed class FeatureFlags : DrawableGameComponent
 
     public SpriteFont GetPrimaryFont()
     {
-        return _backgroundText;
+        return _font;
     }
 
     public SpriteFont GetSecondaryFont()
@@ -171,7 +171,7 @@ public sealed class FeatureFlags : DrawableGameComponent
 
 
         LogoTexture = content.Load<Texture2D>("promo");
-        _backgroundText = content.Load<SpriteFont>("DoughboyAvoider");
+        _font = content.Load<SpriteFont>("DoughboyAvoider");
         _fontLarge = content.Load<SpriteFont>("dough_large");
 
         // Created only on the first load and kept across later reloads.
@@ -266,7 +266,7 @@ public sealed class FeatureFlags : DrawableGameComponent
         SignedInGamer.SignedOut -= OnSignedOut;
         FloodedRenderEngine.SceneItems.ParticleEffect CurrentParticleEffect = (FloodedRenderEngine.SceneItems.ParticleEffect)SceneManager.ActiveScene.GetTemplateItem(FloodedRenderEngine.Constants.Type_ParticleEffect);
         CurrentParticleEffect.UnloadMaterials();
-        _backgroundText = null;
+        _font = null;
         _fontLarge = null;
         LogoTexture = null;
         ButtonTexture = null;

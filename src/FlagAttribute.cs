@@ -9,30 +9,30 @@ using System.Runtime.InteropServices;
 [ComVisible(true)]
 sealed class FlagAttribute : Attribute
 {
-    bool FlagsSet;
-    bool mUseFlags;
+    bool mValue;
+    bool mEnabled;
 
-    public FlagAttribute(bool useFlags)
+    public FlagAttribute(bool value)
     {
-        FlagsSet = useFlags;
-        mUseFlags = true;
+        mValue = value;
+        mEnabled = true;
     }
 
     public bool GetValue()
     {
-        return (FlagsSet);
+        return (mValue);
     }
 
     public bool IsEnabled()
     {
-        return mUseFlags;
+        return mEnabled;
     }
 
     /// <summary>
     /// Changes only the enabled state. The value given to the constructor is left as it was.
     /// </summary>
-    public void SetEnabled(bool isSet)
+    public void SetEnabled(bool enabled)
     {
-        mUseFlags = isSet;
+        mEnabled = enabled;
     }
 }

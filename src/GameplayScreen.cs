@@ -73,10 +73,10 @@ internal sealed class GameplayScreen : GameScreen
     public static Vector2[] vibrationLevels = new Vector2[] { Vector2.Zero, Vector2.Zero, Vector2.Zero, Vector2.Zero };
     #endregion
 
-    public GameplayScreen(string _filePathLocation, float _ScoreMultiplier)
+    public GameplayScreen(string filePathLocation, float scoreMultiplier)
     {
-        this._levelGroupLocation = _filePathLocation;
-        mapMultiplier = _ScoreMultiplier;
+        this._levelGroupLocation = filePathLocation;
+        mapMultiplier = scoreMultiplier;
         SceneCamera = new FloodedRenderEngine.SceneItems.Camera();
         SceneCamera.ViewPortPosition = Point.Zero;
         SceneCamera.ViewPortSize = NetworkScoreComponent.BackBufferSize;

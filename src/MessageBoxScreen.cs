@@ -135,7 +135,7 @@ public sealed class MessageBoxScreen : GameScreen
 
     //NoClick delegate
 
-    public void AddCancelled(EventHandler<PlayerEventArgs> Yes)
+    public void AddCancelled(EventHandler<PlayerEventArgs> handler)
     {
         EventHandler<PlayerEventArgs> OldEventHandler;
         EventHandler<PlayerEventArgs> assumedOldEventHandler;
@@ -145,7 +145,7 @@ public sealed class MessageBoxScreen : GameScreen
             assumedOldEventHandler = OldEventHandler;
             EventHandler<PlayerEventArgs> newEventHandler =
                 (EventHandler<PlayerEventArgs>)
-                Delegate.Combine(assumedOldEventHandler, Yes);
+                Delegate.Combine(assumedOldEventHandler, handler);
             OldEventHandler =
                 System.Threading.Interlocked.CompareExchange<
                     EventHandler<PlayerEventArgs>>(
@@ -155,7 +155,7 @@ public sealed class MessageBoxScreen : GameScreen
         } while ((object)OldEventHandler != (object)assumedOldEventHandler);
     }
 
-    public void RemoveCancelled(EventHandler<PlayerEventArgs> Yes)
+    public void RemoveCancelled(EventHandler<PlayerEventArgs> handler)
     {
         EventHandler<PlayerEventArgs> OldEventHandler;
         EventHandler<PlayerEventArgs> assumedOldEventHandler;
@@ -164,7 +164,7 @@ public sealed class MessageBoxScreen : GameScreen
         {
             assumedOldEventHandler = OldEventHandler;
             EventHandler<PlayerEventArgs> newEventHandler =
-            (EventHandler<PlayerEventArgs>)Delegate.Remove(assumedOldEventHandler, Yes);
+            (EventHandler<PlayerEventArgs>)Delegate.Remove(assumedOldEventHandler, handler);
             OldEventHandler =
             System.Threading.Interlocked.CompareExchange<EventHandler<PlayerEventArgs>>(ref this.NoClick, newEventHandler, assumedOldEventHandler);
 

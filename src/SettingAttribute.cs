@@ -12,55 +12,55 @@ using System.Runtime.InteropServices;
 	AttributeTargets.Parameter | AttributeTargets.Delegate, AllowMultiple = true, Inherited=false)]  
 sealed class SettingAttribute : Attribute
 {  
-	bool SetFlags;
-	bool CheckTriggers;
-	string Game;
-	bool AffectOthers;
+	bool Required;
+	bool ReadOnly;
+	string Label;
+	bool Editable;
 
 	/// <summary>
 	/// Every flag defaults to true and the label defaults to the game name.
 	/// </summary>
 	public SettingAttribute()
 	{
-		SetFlags = true;
-		CheckTriggers = true;
-		Game = "Avoider";
-		AffectOthers = true;
+		Required = true;
+		ReadOnly = true;
+		Label = "Avoider";
+		Editable = true;
 	}
 	/// <summary>
 	/// Each getter returns its field unchanged, and each setter overwrites it with no checks.
 	/// </summary>
 	public bool GetRequired()
 	{
-		return SetFlags;
+		return Required;
 	}
 	public bool GetReadOnly()
 	{
-		return CheckTriggers;
+		return ReadOnly;
 	}
 	public string GetLabel()
 	{
-		return Game;
+		return Label;
 	}
 	public bool GetEditable()
 	{
-		return AffectOthers;
+		return Editable;
 	}
 
-	public void SetRequired(bool setFlag)
+	public void SetRequired(bool required)
 	{
-		SetFlags = setFlag;
+		Required = required;
 	}
-	public void SetReadOnly(bool checkTriggers)
+	public void SetReadOnly(bool readOnly)
 	{
-		CheckTriggers = checkTriggers;
+		ReadOnly = readOnly;
 	}
-	public void SetLabel(string name)
+	public void SetLabel(string label)
 	{
-		Game = name;
+		Label = label;
 	}
-	public void SetEditable(bool affectOthers)
+	public void SetEditable(bool editable)
 	{
-		AffectOthers = affectOthers;
+		Editable = editable;
 	}
 }

@@ -78,7 +78,7 @@ namespace Avoider
         private int TileID;
         private DrawRequest ExplosionDR;
 
-        private DrawRequest SmockDR;
+        private DrawRequest ShadowDR;
 
         private float Alpha;
         private SparkPool2 _Sparks;
@@ -100,13 +100,13 @@ namespace Avoider
             ExplosionDR.scaleRatio = new Vector2(1);
             ExplosionDR.sourceRectangle = NetworkScoreComponent.DefaultMaterial.Tiles[TileID].SourceRectangle;
 
-            SmockDR = new DrawRequest();
-            SmockDR.texture = NetworkScoreComponent.DefaultMaterial.Texture;
-            SmockDR.pivot = new Vector2(0.5f);
-            SmockDR.isPivotRelative = true;
-            SmockDR.tint = Color.White * 0.2f;
-            SmockDR.scaleRatio = new Vector2(1);
-            SmockDR.sourceRectangle = NetworkScoreComponent.DefaultMaterial.GetTileByName(StringTable.Get(-1914061060)).SourceRectangle;
+            ShadowDR = new DrawRequest();
+            ShadowDR.texture = NetworkScoreComponent.DefaultMaterial.Texture;
+            ShadowDR.pivot = new Vector2(0.5f);
+            ShadowDR.isPivotRelative = true;
+            ShadowDR.tint = Color.White * 0.2f;
+            ShadowDR.scaleRatio = new Vector2(1);
+            ShadowDR.sourceRectangle = NetworkScoreComponent.DefaultMaterial.GetTileByName(StringTable.Get(-1914061060)).SourceRectangle;
 
             //set the explosion up...
             Reset(Position, Rotation);
@@ -117,7 +117,7 @@ namespace Avoider
         {
             this.Position = Position;
             ExplosionDR.rotation = Rotation;
-            SmockDR.rotation = Rotation;
+            ShadowDR.rotation = Rotation;
 
             IsActive = true;
             // Alpha runs from 1 to 0 at 2 per second, so the blast goes off about 0.5 seconds
@@ -151,10 +151,10 @@ namespace Avoider
                 return;
 
             // The shadow fades in as the blast fades and slides toward the blast's center.
-            SmockDR.tint = Color.White * (1 - Alpha);
-            SmockDR.position = TestPos + new Vector2(-50 * Alpha, 50 * Alpha);
-            SmockDR.scaleRatio = new Vector2(0.5f + (0.5f * Alpha));
-            DrawingManager.DrawOnLayer(SmockDR, 5, DrawingBlendingType.Additive);
+            ShadowDR.tint = Color.White * (1 - Alpha);
+            ShadowDR.position = TestPos + new Vector2(-50 * Alpha, 50 * Alpha);
+            ShadowDR.scaleRatio = new Vector2(0.5f + (0.5f * Alpha));
+            DrawingManager.DrawOnLayer(ShadowDR, 5, DrawingBlendingType.Additive);
 
             ExplosionDR.position = TestPos;
             ExplosionDR.scaleRatio = new Vector2(0.5f + (0.5f * Alpha));
