@@ -66,9 +66,9 @@ internal sealed class GameplayScreen : GameScreen
     private String _levelGroupLocation;
 
     private float mapMultiplier;
-    private RenderTarget2D _levelBackgroundRenderTarget;
-    private Texture2D _blackScreenLevelBackgroundTexture;
-    private float _screenDimTimer;
+    private RenderTarget2D _overlayRenderTarget;
+    private Texture2D _overlayTexture;
+    private float _overlayRedrawTimer;
 
     public static Vector2[] vibrationLevels = new Vector2[] { Vector2.Zero, Vector2.Zero, Vector2.Zero, Vector2.Zero };
     #endregion
@@ -134,9 +134,9 @@ internal sealed class GameplayScreen : GameScreen
         _gaugeNeedle = null;
         _boostGauge = null;
         _engineGauge = null;
-        if (_levelBackgroundRenderTarget != null) _levelBackgroundRenderTarget.Dispose();
-        _levelBackgroundRenderTarget = null;
-        _blackScreenLevelBackgroundTexture = null;
+        if (_overlayRenderTarget != null) _overlayRenderTarget.Dispose();
+        _overlayRenderTarget = null;
+        _overlayTexture = null;
 
         // Motors are stopped on all four pads so that rumble does not continue after the screen
         // closes.
@@ -646,33 +646,33 @@ internal sealed class GameplayScreen : GameScreen
         isPlayingSong = false;
     }
 
-    private void UpdateTexture(float elapsedTime, Viewport screenViewport)
+    private void UpdateOverlayTexture(float elapsedTime, Viewport screenViewport)
     {
-        _screenDimTimer -= elapsedTime;
+        _overlayRedrawTimer -= elapsedTime;
         // The overlay texture is redrawn every 0.05 s, or every 0.07 s while the game runs slowly.
         // It is also redrawn when nothing has been drawn yet, or when the device has lost the
         // render target's contents.
-        if (_screenDimTimer < 0f || _blackScreenLevelBackgroundTexture == null || _levelBackgroundRenderTarget.IsContentLost)
+        if (_overlayRedrawTimer < 0f || _overlayTexture == null || _overlayRenderTarget.IsContentLost)
         {
             // The render target is rebuilt only when it is missing or its width no longer matches
             // the background.
-            if (_levelBackgroundRenderTarget == null || _levelBackgroundRenderTarget.Width != _screenBackgroundTexture.Width)
+            if (_overlayRenderTarget == null || _overlayRenderTarget.Width != _screenBackgroundTexture.Width)
             {
-                if (_levelBackgroundRenderTarget != null) _levelBackgroundRenderTarget.Dispose();
-                _levelBackgroundRenderTarget = new RenderTarget2D(
+                if (_overlayRenderTarget != null) _overlayRenderTarget.Dispose();
+                _overlayRenderTarget = new RenderTarget2D(
                     GetScreenManager().GetGraphicsDevice(),
                     _screenBackgroundTexture.Width, _screenBackgroundTexture.Height,
                     false, SurfaceFormat.Color, DepthFormat.None);
             }
-            DrawingManager.RenderTargetManager.SwitchTo(_levelBackgroundRenderTarget);
+            DrawingManager.RenderTargetManager.SwitchTo(_overlayRenderTarget);
 
             GetScreenManager().GetGraphicsDevice().Clear(Color.Transparent);
-            UpdateStringTexture(elapsedTime);
+            RenderOverlay(elapsedTime);
 
             DrawingManager.RenderTargetManager.SwitchTo(RenderTargetInstance.Primary);
             // The render target itself is kept as the overlay texture, so it is only valid until
             // the next redraw overwrites it.
-            _blackScreenLevelBackgroundTexture = _levelBackgroundRenderTarget;
+            _overlayTexture = _overlayRenderTarget;
 
             // Switching render targets changes the viewport, so the screen viewport that was
             // passed in is restored afterwards.
@@ -680,22 +680,22 @@ internal sealed class GameplayScreen : GameScreen
 
             if (NetworkScoreComponent.IsRunningSlowly)
             {
-                _screenDimTimer = 0.07f;
+                _overlayRedrawTimer = 0.07f;
                 return;
             }
-            _screenDimTimer = 0.05f;
+            _overlayRedrawTimer = 0.05f;
         }
     }
 
-    private void DrawLevelBackgroundTexture(float elapsedTime)
+    private void DrawOverlayTexture(float elapsedTime)
     {
-        if (_blackScreenLevelBackgroundTexture == null)
+        if (_overlayTexture == null)
         {
             return;
         }
         FloodedRenderEngine.Drawing.DrawingManager.DrawOnLayer(
             new FloodedRenderEngine.Drawing.DrawRequest(
-            _blackScreenLevelBackgroundTexture,
+            _overlayTexture,
             new Vector2(100, 480),
             true,
             0,
@@ -703,7 +703,7 @@ internal sealed class GameplayScreen : GameScreen
             Color.White * (1f - _dimScreenTimer)), 1, DrawingBlendingType.AlphaNonPremultiplied);
     }
 
-    private void UpdateStringTexture(float elapsedTime)
+    private void RenderOverlay(float elapsedTime)
     {
         var spriteBatch = GetScreenManager().GetSpriteBatch();
         var font = GetScreenManager().GetPrimaryFont();
@@ -754,7 +754,7 @@ internal sealed class GameplayScreen : GameScreen
 
     public override void PreRender(float elapsedTime)
     {
-        UpdateTexture(elapsedTime, GetScreenManager().GetGraphicsDevice().Viewport);
+        UpdateOverlayTexture(elapsedTime, GetScreenManager().GetGraphicsDevice().Viewport);
         base.PreRender(elapsedTime);
     }
 
@@ -784,7 +784,7 @@ internal sealed class GameplayScreen : GameScreen
 
         if (!NetworkScoreComponent.IsMenuOpen && !_dimScreen)
         {
-            DrawLevelBackgroundTexture(elapsedTime);
+            DrawOverlayTexture(elapsedTime);
         }
 
         if (NetworkScoreComponent.IsMenuOpen)

@@ -90,7 +90,7 @@ public sealed class NetworkScoreComponent : GameComponent
     private bool creatingSession;
     private bool sessionRequiresShutdown;
 
-    private double lastUpdate;
+    private double sessionAge;
 
     private float delay = 1f;
 
@@ -1045,11 +1045,11 @@ public sealed class NetworkScoreComponent : GameComponent
 
         if (localSession != null)
         {
-            lastUpdate += gameTime.ElapsedGameTime.TotalSeconds;
+            sessionAge += gameTime.ElapsedGameTime.TotalSeconds;
 
             // A session that has lived more than 300 game seconds is marked for shutdown, which
             // happens once the send queue is empty.
-            if (lastUpdate > 300)
+            if (sessionAge > 300)
             {
                 sessionRequiresShutdown = true;
             }
@@ -1591,7 +1591,7 @@ public sealed class NetworkScoreComponent : GameComponent
     {
         if (localSession != null)
         {
-            lastUpdate = 0.0;
+            sessionAge = 0.0;
             sessionRequiresShutdown = false;
 
             localSession.Dispose();
@@ -1884,5 +1884,5 @@ public sealed class NetworkScoreComponent : GameComponent
         recordChanged -= callback;
     }
 
-    public delegate bool ComponentMatcher<T0>(T0 p0);
+    public delegate bool ComponentMatcher<T>(T component);
 }
